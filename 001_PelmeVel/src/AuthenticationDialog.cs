@@ -51,7 +51,7 @@ public class AuthenticationDialog : Form
         {
             try
             {
-                if (request.Url.StartsWith(LauncherConfig.RedirectUri()))
+                if (request.Url.StartsWith(LauncherConfig.RedirectUri))
                 {
                     var uri = new Uri(request.Url);
                     var queryParameters = HttpUtility.ParseQueryString(uri.Query);
@@ -59,7 +59,7 @@ public class AuthenticationDialog : Form
                     // redirect does not answer this request, so no token is requested.
                     if (queryParameters.Get("state") != authState)
                     {
-                        throw new Exception(StringTableResources.InvalidAuthenticationServerResponse());
+                        throw new Exception(StringTableResources.InvalidAuthenticationServerResponse);
                     }
 
                     // Blocking on Result wraps any failure in an AggregateException, which the
@@ -92,7 +92,7 @@ public class AuthenticationDialog : Form
                 }
                 Invoke((MethodInvoker)delegate
                 {
-                    MessageBox.Show(message, StringTableResources.Error(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(message, StringTableResources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Close();
                 });
                 return true;
@@ -142,21 +142,21 @@ public class AuthenticationDialog : Form
             // code_verifier must be the one whose hash went out as code_challenge.
             var content = new FormUrlEncodedContent(new[]
             {
-                new KeyValuePair<string, string>("client_id", LauncherConfig.ClientId()),
+                new KeyValuePair<string, string>("client_id", LauncherConfig.ClientId),
                 new KeyValuePair<string, string>("grant_type", "authorization_code"),
                 new KeyValuePair<string, string>("code_verifier", codeVerifier),
                 new KeyValuePair<string, string>("code", code),
-                new KeyValuePair<string, string>("redirect_uri", LauncherConfig.RedirectUri())
+                new KeyValuePair<string, string>("redirect_uri", LauncherConfig.RedirectUri)
             });
 
-            var response = await client.PostAsync(LauncherConfig.TokenUrl(), content);
+            var response = await client.PostAsync(LauncherConfig.TokenUrl, content);
             var responseString = await response.Content.ReadAsStringAsync();
             var o = JObject.Parse(responseString);
             // The HTTP status is not inspected; only the presence of access_token decides success,
             // and non-JSON content makes Parse throw.
             if (!o.ContainsKey("access_token"))
             {
-                throw new Exception(StringTableResources.InvalidAuthenticationServerResponse());
+                throw new Exception(StringTableResources.InvalidAuthenticationServerResponse);
             }
             return o["access_token"].ToString();
         }
@@ -167,23 +167,23 @@ public class AuthenticationDialog : Form
         // An empty parsed collection is used because its ToString produces a URL-encoded query
         // string.
         var nameValues = HttpUtility.ParseQueryString(string.Empty);
-        nameValues.Add("client_id", LauncherConfig.ClientId());
-        nameValues.Add("scope", LauncherConfig.ClientScope());
+        nameValues.Add("client_id", LauncherConfig.ClientId);
+        nameValues.Add("scope", LauncherConfig.ClientScope);
         nameValues.Add("response_type", "code");
         nameValues.Add("code_challenge", codeChallenge);
         nameValues.Add("code_challenge_method", "S256");
-        nameValues.Add("redirect_uri", LauncherConfig.RedirectUri());
+        nameValues.Add("redirect_uri", LauncherConfig.RedirectUri);
         nameValues.Add("state", state);
         // Query mode returns code and state in the redirect query string, which the navigation
         // handler parses.
         nameValues.Add("response_mode", "query");
-        if (LauncherConfig.ForceOffline())
+        if (LauncherConfig.ForceOffline)
         {
             // Consent is forced only when ForceOffline is set.
             nameValues.Add("prompt", "consent");
         }
 
-        var uriBuilder = new UriBuilder(LauncherConfig.AuthorizeUrl());
+        var uriBuilder = new UriBuilder(LauncherConfig.AuthorizeUrl);
         uriBuilder.Query = nameValues.ToString();
         return uriBuilder.Uri.ToString();
     }
@@ -240,7 +240,7 @@ public class AuthenticationDialog : Form
         //Display a load error message and close the dialog
         Invoke((MethodInvoker)delegate
         {
-            MessageBox.Show(String.Format(StringTableResources.FailedToLoadPage(), loadErrorEventArgs.ErrorText), StringTableResources.Error(), MessageBoxButtons.OK, MessageBoxIcon.Stop);
+            MessageBox.Show(String.Format(StringTableResources.FailedToLoadPage, loadErrorEventArgs.ErrorText), StringTableResources.Error, MessageBoxButtons.OK, MessageBoxIcon.Stop);
             Close();
         });
     }

@@ -261,7 +261,8 @@ public class ImageProgressBar : Control
 	private Font _fnt;
 	private Brush _textBrush;
 	private Brush _outlineBrush;
-	private string _text;
+	// Empty rather than null: Mono's X11 backend reads Text as the caption when it creates the handle.
+	private string _text = string.Empty;
 
 	public Font GetTextFont()
 	{
@@ -317,7 +318,7 @@ public class ImageProgressBar : Control
 	/// </summary>
 	/// <param name="text">the text drawn on the bar</param>
 	/// <param name="val">can be used to directly set the value (otherwise use SetValue)</param>		
-	public void SetTextAndValue(string text = null, int val = 0)
+	public void SetText(string text = null, int val = 0)
 	{
 		// Called with no arguments, this clears the text and sets the value to 0, or to the
 		// minimum if that is higher.

@@ -16,17 +16,17 @@ public partial class MainForm : Form
         WebBrowserFrame.Controls.Add(Browser);
         // This runs after InitializeComponent so these texts replace the ones set by
         // ApplyResources.
-        ClearCookiesMenuItem.Text = MainFormResources.ClearCookiesMenuItemText();
-        ClearCookiesMenuItem.ToolTipText = MainFormResources.ClearCookiesMenuItemToolTip();
-        gameOptionsMenuItem.Text = MainFormResources.GameOptionsMenuItemText();
-        gameOptionsMenuItem.ToolTipText = MainFormResources.GameOptionsMenuItemToolTip();
-        repairFilesMenuItem.Text = MainFormResources.RepairFilesMenuItemText();
-        repairFilesMenuItem.ToolTipText = MainFormResources.RepairFilesMenuItemToolTip();
-        toolTip.SetToolTip(closeButton,     MainFormResources.CloseButtonToolTip());
-        toolTip.SetToolTip(discordButton, MainFormResources.DiscordButtonToolTip());
-        toolTip.SetToolTip(forumsButton,    MainFormResources.ForumsButtonToolTip());
-        toolTip.SetToolTip(optionsButton, MainFormResources.OptionsButtonToolTip());
-        toolTip.SetToolTip(startButton,     MainFormResources.StartButtonToolTip());
+        ClearCookiesMenuItem.Text = MainFormResources.ClearCookiesMenuItemText;
+        ClearCookiesMenuItem.ToolTipText = MainFormResources.ClearCookiesMenuItemToolTip;
+        gameOptionsMenuItem.Text = MainFormResources.GameOptionsMenuItemText;
+        gameOptionsMenuItem.ToolTipText = MainFormResources.GameOptionsMenuItemToolTip;
+        repairFilesMenuItem.Text = MainFormResources.RepairFilesMenuItemText;
+        repairFilesMenuItem.ToolTipText = MainFormResources.RepairFilesMenuItemToolTip;
+        toolTip.SetToolTip(closeButton,     MainFormResources.CloseButtonToolTip);
+        toolTip.SetToolTip(discordButton, MainFormResources.DiscordButtonToolTip);
+        toolTip.SetToolTip(forumsButton,    MainFormResources.ForumsButtonToolTip);
+        toolTip.SetToolTip(optionsButton, MainFormResources.OptionsButtonToolTip);
+        toolTip.SetToolTip(startButton,     MainFormResources.StartButtonToolTip);
     }
 
     /// <summary>
@@ -40,12 +40,12 @@ public partial class MainForm : Form
 
     public void UpdateDownloadProgress(string message = null, int progress = 0)
     {
-        Invoke(delegate { downloadProgressBar.SetTextAndValue(message, progress); });
+        Invoke(delegate { downloadProgressBar.SetText(message, progress); });
     }
 
     public void UpdateProcessProgress(string message = null, int progress = 0)
     {
-        Invoke(delegate { processProgressBar.SetTextAndValue(message, progress); });
+        Invoke(delegate { processProgressBar.SetText(message, progress); });
     }
 
     public void ShowMessage(string text, string caption,
@@ -62,7 +62,7 @@ public partial class MainForm : Form
         // failed\nDisk full", and any exceptions in between are skipped.
         string message = exception.InnerException == null ? exception.Message : $"{exception.Message}\n{exception.GetBaseException().Message}";
         ShowMessage(message,
-                       StringTableResources.Error(),
+                       StringTableResources.Error,
                        MessageBoxIcon.Error,
                        MessageBoxButtons.OK);
     }
@@ -113,10 +113,10 @@ public partial class MainForm : Form
     private void ClearCookiesMenuItem_Click(object sender, EventArgs e)
     {            
         Cef.GetGlobalCookieManager().DeleteCookies();
-        LauncherConfig.DisableTelemetry(true);
+        LauncherConfig.DisableTelemetry = true;
 
-        MessageBox.Show(StringTableResources.ClearBrowsingDataMessage(),
-                        StringTableResources.ClearBrowsingDataTitle(),
+        MessageBox.Show(StringTableResources.ClearBrowsingDataMessage,
+                        StringTableResources.ClearBrowsingDataTitle,
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
     }

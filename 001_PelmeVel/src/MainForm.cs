@@ -116,7 +116,7 @@ internal class UpdateController
 
         GetForm().Invoke(new MethodInvoker(delegate
         {
-            GetForm().downloadProgressBar.SetText(StringTableResources.ConnectingToUpdateServer(), 0);
+            GetForm().downloadProgressBar.SetText(StringTableResources.ConnectingToUpdateServer, 0);
             GetForm().Browser.Visible = false;
             TaskbarProgress.SetProgressState(GetForm().Handle, TaskbarProgress.ProgressState.Indeterminate);
         }));
@@ -129,7 +129,7 @@ internal class UpdateController
             {
                 using (Credential credential = new Credential())
                 {
-                    credential.Target = string.Format("{0}:update-server", LauncherConfig.AppName());
+                    credential.Target = string.Format("{0}:update-server", LauncherConfig.AppName);
                     // If nothing is stored under this target, the credentials keep whatever values
                     // they already had.
                     if (credential.Load())
@@ -173,7 +173,7 @@ internal class UpdateController
         }
         catch (Exception exception)
         {
-            throw new UpdateException(StringTableResources.UpdateInfoNotAvailable(), exception);
+            throw new UpdateException(StringTableResources.UpdateInfoNotAvailable, exception);
         }
         finally
         {
@@ -204,7 +204,7 @@ internal class UpdateController
             TaskbarProgress.SetProgressState(GetForm().Handle, TaskbarProgress.ProgressState.Indeterminate);
         }));
 
-        var executor = new UpdateExecutor(new DirectoryInfo(settings.ClientDirectory), new DirectoryInfo(LauncherConfig.TempFolderPath()));
+        var executor = new UpdateExecutor(new DirectoryInfo(settings.ClientDirectory), new DirectoryInfo(LauncherConfig.TempFolderPath));
 
         try
         {
@@ -231,7 +231,7 @@ internal class UpdateController
             {
                 Update downloadUpdate = Update.FromXml(update);
                 downloadUpdate.DownloadUri = GetServer().GetUpdateFileUri(update.Filename);
-                downloadUpdate.SaveLocation = CombineWithinFolder(LauncherConfig.TempFolderPath(), downloadUpdate.Filename);
+                downloadUpdate.SaveLocation = CombineWithinFolder(LauncherConfig.TempFolderPath, downloadUpdate.Filename);
 
                 // Each patch goes to both queues: the manager downloads it, and the executor
                 // applies it after the download finishes.
@@ -249,21 +249,21 @@ internal class UpdateController
             GetForm().Invoke(new MethodInvoker(delegate
             {
                 GetForm().processProgressBar.SetMaximum(totalItems);
-                GetForm().processProgressBar.SetText(String.Format(StringTableResources.WaitingForDownloadWithProgress(), 1, totalItems), 0);
+                GetForm().processProgressBar.SetText(String.Format(StringTableResources.WaitingForDownloadWithProgress, 1, totalItems), 0);
                 TaskbarProgress.SetProgressValue(GetForm().Handle, 0d, totalItems);
             }));
 
-            downloadManager.DownloadStarted += delegate { GetForm().UpdateDownloadProgress(StringTableResources.DownloadingUpdates(), 0); };
-            downloadManager.DownloadCompleted += delegate { GetForm().UpdateDownloadProgress(StringTableResources.DownloadComplete(), 100); };
+            downloadManager.DownloadStarted += delegate { GetForm().UpdateDownloadProgress(StringTableResources.DownloadingUpdates, 0); };
+            downloadManager.DownloadCompleted += delegate { GetForm().UpdateDownloadProgress(StringTableResources.DownloadComplete, 100); };
             downloadManager.ItemDownloadStarted += delegate(object sender, ItemDownloadStartedEventArgs args)
             {
                 Update file = (Update)args.Item;
-                GetForm().UpdateDownloadProgress(String.Format(StringTableResources.DownloadingFile(), file.Filename), 0);
+                GetForm().UpdateDownloadProgress(String.Format(StringTableResources.DownloadingFile, file.Filename), 0);
             };
             downloadManager.ItemProgressChanged += delegate(object sender, ItemProgressChangedEventArgs args)
             {
                 Update file = (Update)args.Item;
-                GetForm().UpdateDownloadProgress(String.Format(StringTableResources.DownloadingFileWithProgress(), file.Filename, args.ProgressPercentage), args.ProgressPercentage);
+                GetForm().UpdateDownloadProgress(String.Format(StringTableResources.DownloadingFileWithProgress, file.Filename, args.ProgressPercentage), args.ProgressPercentage);
             };
             downloadManager.ItemDownloadCompleted += delegate(object sender, ItemDownloadCompletedEventArgs args)
             {
@@ -273,7 +273,7 @@ internal class UpdateController
                 {
                     // Clearing the executor stops it from applying any patch that is still queued
                     // after a failed download.
-                    downloadError = new UpdateException(string.Format(StringTableResources.CantDownloadFileName(), file.Filename), args.Error);
+                    downloadError = new UpdateException(string.Format(StringTableResources.CantDownloadFileName, file.Filename), args.Error);
                     executor.Clear();
                 }
 
@@ -293,7 +293,7 @@ internal class UpdateController
                 long readyPos = Interlocked.Increment(ref readySize);
                 GetForm().Invoke(new MethodInvoker(delegate
                 {
-                    GetForm().processProgressBar.SetText(String.Format(StringTableResources.ApplyingPatch(), args.Update.Filename, readyPos, totalItems), (int)readyPos - 1);
+                    GetForm().processProgressBar.SetText(String.Format(StringTableResources.ApplyingPatch, args.Update.Filename, readyPos, totalItems), (int)readyPos - 1);
                     TaskbarProgress.SetProgressValue(GetForm().Handle, readyPos, totalItems);
                 }));
             };
@@ -306,10 +306,10 @@ internal class UpdateController
                 long readyPos = Interlocked.Read(ref readySize);
                 GetForm().Invoke(new MethodInvoker(delegate
                 {
-                    GetForm().processProgressBar.SetText(String.Format(StringTableResources.WaitingForDownloadWithProgress(), readyPos, totalItems), (int) readyPos);
+                    GetForm().processProgressBar.SetText(String.Format(StringTableResources.WaitingForDownloadWithProgress, readyPos, totalItems), (int) readyPos);
                     TaskbarProgress.SetProgressValue(GetForm().Handle, readyPos, totalItems);
                 }));
-                if (LauncherConfig.UpdateCheckEnabled())
+                if (LauncherConfig.UpdateCheckEnabled)
                 {
                     File.Delete(args.Update.SaveLocation);
                 }
@@ -336,7 +336,7 @@ internal class UpdateController
         }
         catch (Exception exception)
         {
-            throw new UpdateException(StringTableResources.CantPerformUpdate(), exception);
+            throw new UpdateException(StringTableResources.CantPerformUpdate, exception);
         }
         finally
         {
@@ -395,7 +395,7 @@ internal class UpdateController
             }
 
             GetForm().Invoke(new MethodInvoker(delegate {
-                GetForm().downloadProgressBar.SetText(StringTableResources.WaitingForDownload(), 0);
+                GetForm().downloadProgressBar.SetText(StringTableResources.WaitingForDownload, 0);
                 GetForm().processProgressBar.SetMaximum(repairInfo.Files.Length);
             }));
 
@@ -404,12 +404,12 @@ internal class UpdateController
                 RepairInfoFileInfo fileInfo = repairInfo.Files[i];
                 GetForm().Invoke(new MethodInvoker(delegate
                 {
-                    GetForm().processProgressBar.SetText(String.Format(StringTableResources.CheckingFiles(), i, repairInfo.Files.Length), i);
+                    GetForm().processProgressBar.SetText(String.Format(StringTableResources.CheckingFiles, i, repairInfo.Files.Length), i);
                     TaskbarProgress.SetProgressValue(GetForm().Handle, i, repairInfo.Files.Length);
                 }));
 
                 string targetLocation = CombineWithinFolder(settings.ClientDirectory, fileInfo.Filename);
-                string saveLocation = CombineWithinFolder(LauncherConfig.TempFolderPath(), fileInfo.Filename + ".vcdiff");
+                string saveLocation = CombineWithinFolder(LauncherConfig.TempFolderPath, fileInfo.Filename + ".vcdiff");
                 FileInfo file = new FileInfo(targetLocation);
                 // The size is compared before the MD5 hash, so a file of the wrong length is
                 // queued without being hashed.
@@ -431,7 +431,7 @@ internal class UpdateController
             float checkProgress = (repairInfo.Files.Length - downloadManager.QueueSize) / (float) repairInfo.Files.Length * 100;
             if (checkProgress < LauncherConfig.PanelSpacing)
             {
-                throw new UpdateException(StringTableResources.CriticalFilesMissing());
+                throw new UpdateException(StringTableResources.CriticalFilesMissing);
             }
 
             int fileCount = downloadManager.QueueSize;
@@ -445,7 +445,7 @@ internal class UpdateController
             GetForm().Invoke(new MethodInvoker(delegate
             {
                 GetForm().processProgressBar.SetMaximum(fileCount);
-                GetForm().processProgressBar.SetText(String.Format(StringTableResources.RepairingFiles(), 0, fileCount), 0);
+                GetForm().processProgressBar.SetText(String.Format(StringTableResources.RepairingFiles, 0, fileCount), 0);
                 TaskbarProgress.SetProgressValue(GetForm().Handle, 0d, fileCount);
             }));
             downloadManager.DownloadStarted += delegate { };
@@ -453,19 +453,19 @@ internal class UpdateController
             downloadManager.ItemDownloadStarted += delegate (object sender, ItemDownloadStartedEventArgs args)
             {
                 RepairItem file = (RepairItem)args.Item;
-                GetForm().UpdateDownloadProgress(String.Format(StringTableResources.DownloadingPatch(), file.Filename), 0);
+                GetForm().UpdateDownloadProgress(String.Format(StringTableResources.DownloadingPatch, file.Filename), 0);
             };
             downloadManager.ItemProgressChanged += delegate (object sender, ItemProgressChangedEventArgs args)
             {
                 RepairItem file = (RepairItem)args.Item;
-                GetForm().UpdateDownloadProgress(String.Format(StringTableResources.DownloadingPatchWithProgress(), file.Filename, args.ProgressPercentage), args.ProgressPercentage);
+                GetForm().UpdateDownloadProgress(String.Format(StringTableResources.DownloadingPatchWithProgress, file.Filename, args.ProgressPercentage), args.ProgressPercentage);
             };
             downloadManager.ItemDownloadCompleted += delegate(object sender, ItemDownloadCompletedEventArgs args)
             {
                 RepairItem file = (RepairItem)args.Item;
                 if (args.Error != null)
                 {
-                    downloadError = new UpdateException(StringTableResources.CantDownloadFile(), args.Error);
+                    downloadError = new UpdateException(StringTableResources.CantDownloadFile, args.Error);
                 }
                 else if (args.Cancelled)
                 {
@@ -478,7 +478,7 @@ internal class UpdateController
                         // The patch is decoded into a temporary file, and the target is replaced
                         // only after the result matches the expected hash. A bad decode therefore
                         // never overwrites the existing file.
-                        string tempFile = CombineWithinFolder(LauncherConfig.TempFolderPath(), file.Filename + ".~tmp");
+                        string tempFile = CombineWithinFolder(LauncherConfig.TempFolderPath, file.Filename + ".~tmp");
 
                         using (FileStream readStream = File.OpenRead(file.SaveLocation))
                         using (FileStream writeStream = File.Open(tempFile, FileMode.Create, FileAccess.ReadWrite))
@@ -489,7 +489,7 @@ internal class UpdateController
                         FileInfo tempInfo = new FileInfo(tempFile);
                         if (!tempInfo.Exists || HashUtil.GetMd5HashFile(tempInfo) != file.TargetHash)
                         {
-                            downloadError = new UpdateException(String.Format(StringTableResources.FailedToRepairFile(), file.Filename));
+                            downloadError = new UpdateException(String.Format(StringTableResources.FailedToRepairFile, file.Filename));
                             downloadManager.Abort();
                             return;
                         }
@@ -509,14 +509,14 @@ internal class UpdateController
                         FileInfo fileInfo = new FileInfo(file.TargetLocation);
                         if (!fileInfo.Exists || HashUtil.GetMd5HashFile(fileInfo) != file.TargetHash)
                         {
-                            downloadError = new UpdateException(String.Format(StringTableResources.FailedToRepairFile(), file.Filename));
+                            downloadError = new UpdateException(String.Format(StringTableResources.FailedToRepairFile, file.Filename));
                             downloadManager.Abort();
                             return;
                         }
                     }
                     catch (Exception exception)
                     {
-                        downloadError = new UpdateException(String.Format(StringTableResources.FailedToRepairFile(), file.Filename), exception);
+                        downloadError = new UpdateException(String.Format(StringTableResources.FailedToRepairFile, file.Filename), exception);
                         downloadManager.Abort();
                         return;
                     }
@@ -532,7 +532,7 @@ internal class UpdateController
                         // This increment runs inside Invoke, so the counter and the bar change
                         // together on the UI thread.
                         long counter = Interlocked.Increment(ref readySize);
-                        GetForm().processProgressBar.SetText(String.Format(StringTableResources.RepairingFiles(), counter, fileCount), (int)counter);
+                        GetForm().processProgressBar.SetText(String.Format(StringTableResources.RepairingFiles, counter, fileCount), (int)counter);
                         TaskbarProgress.SetProgressValue(GetForm().Handle, counter, fileCount);
                     }));
                 }
@@ -559,7 +559,7 @@ internal class UpdateController
         }
         catch (Exception exception)
         {
-            throw new UpdateException(String.Format(StringTableResources.CantPerformRepair()), exception);
+            throw new UpdateException(String.Format(StringTableResources.CantPerformRepair), exception);
         }
         finally
         {

@@ -109,18 +109,18 @@ internal partial class OptionsDialog : Form
 
 		_installPath = installPath;
 		_updateInfo = updateInfo;
-		Text = OptionsDialogResources.Title();
-		InstallationPathLabel.Text = OptionsDialogResources.InstallationPathLabelText();
-		GameLanguageLabel.Text = OptionsDialogResources.GameLanguageLabelText();
-		UIScalingLabel.Text = OptionsDialogResources.UIScalingLabelText();
-		UISkinLabel.Text = OptionsDialogResources.UISkinLabelText();
-		SafeModeCheckBox.Text = OptionsDialogResources.SafeModeCheckBoxText();
-		ConfirmButton.Text = OptionsDialogResources.ConfirmButtonText();
-		CancelButton.Text = OptionsDialogResources.CancelButtonText();
+		Text = OptionsDialogResources.Title;
+		InstallationPathLabel.Text = OptionsDialogResources.InstallationPathLabelText;
+		GameLanguageLabel.Text = OptionsDialogResources.GameLanguageLabelText;
+		UIScalingLabel.Text = OptionsDialogResources.UIScalingLabelText;
+		UISkinLabel.Text = OptionsDialogResources.UISkinLabelText;
+		SafeModeCheckBox.Text = OptionsDialogResources.SafeModeCheckBoxText;
+		ConfirmButton.Text = OptionsDialogResources.ConfirmButtonText;
+		CancelButton.Text = OptionsDialogResources.CancelButtonText;
 
-		toolTip.SetToolTip(helpButton, OptionsDialogResources.OptionsHelpButtonToolTip());
-		toolTip.SetToolTip(SafeModeCheckBox, OptionsDialogResources.SafeModeCheckBoxToolTip());
-		toolTip.SetToolTip(TranslationProgressPictureBox, OptionsDialogResources.TranslationProgressPictureBoxToolTip());
+		toolTip.SetToolTip(helpButton, OptionsDialogResources.OptionsHelpButtonToolTip);
+		toolTip.SetToolTip(SafeModeCheckBox, OptionsDialogResources.SafeModeCheckBoxToolTip);
+		toolTip.SetToolTip(TranslationProgressPictureBox, OptionsDialogResources.TranslationProgressPictureBoxToolTip);
 	}
 
 	#endregion
@@ -142,7 +142,7 @@ internal partial class OptionsDialog : Form
 			try
 			{
 				// Check which languages are already installed.
-				string gameDir = Path.GetFullPath(Path.Combine(_installPath, LauncherConfig.LanguageDataPath()));
+				string gameDir = Path.GetFullPath(Path.Combine(_installPath, LauncherConfig.LanguageDataPath));
 				// Only languages whose folder exists under the language data path are offered.
 				foreach (UpdateInfoLanguage l in _updateInfo.GameLanguages)
 				{
@@ -169,7 +169,7 @@ internal partial class OptionsDialog : Form
 			{
 				// Only the top level of the install path is searched; the skin name is the package
 				// file name without its extension.
-				string[] files = Directory.GetFiles(_installPath, LauncherConfig.SkinPackagePattern());
+				string[] files = Directory.GetFiles(_installPath, LauncherConfig.SkinPackagePattern);
 				foreach (string file in files)
 				{
 					string skinName = Path.GetFileNameWithoutExtension(file);
@@ -204,7 +204,7 @@ internal partial class OptionsDialog : Form
 		int selectedSkinIndex = 0;
 		foreach (string skin in GetSkinNames())
 		{
-			int result = SkinComboBox.Items.Add(new DisplayValue(skin, skin == string.Empty ? StringTableResources.DefaultSkinName() : skin));
+			int result = SkinComboBox.Items.Add(new DisplayValue(skin, skin == string.Empty ? StringTableResources.DefaultSkinName : skin));
 			if (skin == GetSelectedSkin())
 			{
 				selectedSkinIndex = result;
@@ -220,7 +220,7 @@ internal partial class OptionsDialog : Form
 		var selectedScaleIndex = 0;
 		// The zoom level key is the stored scale value; an unknown scale falls back to the first
 		// level.
-		foreach (KeyValuePair<int, string> zoomLevel in LauncherConfig.UiZoomLevels())
+		foreach (KeyValuePair<int, string> zoomLevel in LauncherConfig.UiZoomLevels)
 		{
 			int index = UIScalingComboBox.Items.Add(new ProgressPercent(zoomLevel.Key, zoomLevel.Value));
 			if (zoomLevel.Key == GetSelectedScale())
@@ -260,13 +260,13 @@ internal partial class OptionsDialog : Form
 		DisplayValue comboItemSkin = SkinComboBox.SelectedItem as DisplayValue;
 		if (comboItemSkin != null)
 		{
-			SetSelectedSkin(comboItemSkin.Value());
+			SetSelectedSkin(comboItemSkin.Value);
 		}
 
 		ProgressPercent scaleItem = UIScalingComboBox.SelectedItem as ProgressPercent;
 		if (scaleItem != null)
 		{
-			SetSelectedScale(scaleItem.Value());
+			SetSelectedScale(scaleItem.Value);
 		}
 
 		SetSafeMode(SafeModeCheckBox.Checked);
@@ -285,7 +285,7 @@ internal partial class OptionsDialog : Form
 				// prompt.
 				if (updateInfoLanguage.Experimental)
 				{
-					if (MessageBox.Show(StringTableResources.LanguageExperimentalWarningText(), StringTableResources.LanguageExperimentalWarningTitle(), MessageBoxButtons.YesNo, MessageBoxIcon.Information) != DialogResult.Yes)
+					if (MessageBox.Show(StringTableResources.LanguageExperimentalWarningText, StringTableResources.LanguageExperimentalWarningTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Information) != DialogResult.Yes)
 					{
 						// Any answer other than Yes keeps the dialog open.
 						e.Cancel = true;
@@ -293,7 +293,7 @@ internal partial class OptionsDialog : Form
 				}
 				else if (updateInfoLanguage.Outdated)
 				{
-					if (MessageBox.Show(StringTableResources.LanguageOutdatedWarningText(), StringTableResources.LanguageOutdatedWarningTitle(), MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
+					if (MessageBox.Show(StringTableResources.LanguageOutdatedWarningText, StringTableResources.LanguageOutdatedWarningTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
 					{
 						e.Cancel = true;
 					}
@@ -310,18 +310,18 @@ internal partial class OptionsDialog : Form
 		if (updateInfoLanguage != null)
 		{
 			// FolderName fills the {0} placeholder of the badge URL template.
-			TranslationProgressPictureBox.ImageLocation = string.Format(LauncherConfig.TranslationBadgeUrl(), updateInfoLanguage.FolderName);
+			TranslationProgressPictureBox.ImageLocation = string.Format(LauncherConfig.TranslationBadgeUrl, updateInfoLanguage.FolderName);
 		}
 	}
 
 	private void TranslationProgressPictureBox_Click(object sender, EventArgs e)
 	{
-		Process.Start(LauncherConfig.TranslateUrl());
+		Process.Start(LauncherConfig.TranslateUrl);
 	}
 
 	private void OptionsHelpButton_Click(object sender, EventArgs e)
 	{
-		Process.Start(StringTableResources.GameOptionsHelpUrl());
+		Process.Start(StringTableResources.GameOptionsHelpUrl);
 	}
 	#endregion
 }

@@ -24,7 +24,7 @@ using Resources = PelmeVel.Properties.Resources;
 internal static class Bootstrapper
 {
     [STAThread]
-    public static int Run(string[] args) {
+    public static int Main(string[] args) {
         // Make Squirrel happy.
         try {
             using var manager = new UpdateManager(string.Empty);
@@ -35,7 +35,7 @@ internal static class Bootstrapper
                 _ => {
                     manager.RemoveShortcutForThisExe();
                     // A failed delete is ignored so the uninstall hook still completes.
-                    try { Directory.Delete(LauncherConfig.AppDataFolder(), true); } catch { }
+                    try { Directory.Delete(LauncherConfig.AppDataFolder, true); } catch { }
                 });
         } catch (Exception) { }
 
@@ -67,7 +67,7 @@ internal static class Bootstrapper
                     updater.CheckForUpdates();
                     // The servers come from the update info fetched just above, so this must
                     // follow CheckForUpdates.
-                    gameLauncher.SetServers(updater.GetLatestUpdateInfo().Servers);
+                    gameLauncher.Servers = updater.GetLatestUpdateInfo().Servers;
                     try {
                         updater.ApplyUpdates();
                     } catch (Exception ex) {
@@ -96,8 +96,8 @@ internal static class Bootstrapper
             // This runs on normal exit and on error. The cache folder is deleted only after
             // Shutdown, once the engine has stopped using it.
             Cef.Shutdown();
-            if (LauncherConfig.DisableTelemetry()) {
-                string cachePath = Path.Combine(LauncherConfig.AppDataFolder(), "BrowserCache");
+            if (LauncherConfig.DisableTelemetry) {
+                string cachePath = Path.Combine(LauncherConfig.AppDataFolder, "BrowserCache");
                 if (Directory.Exists(cachePath)) {
                     Directory.Delete(cachePath, true);
                 }
@@ -131,16 +131,19 @@ internal static class Bootstrapper
     private static void ParseCommandLine(string[] args) {
         try {
             OptionSet options = new OptionSet {
-                { "force-proxy-check", s => { if (s != null) LauncherConfig.SetForceProxyCheck(true); } },
-                { "no-self-update", s => { if (s != null) LauncherConfig.SetSelfUpdateEnabled(false); } },
+                { "force-proxy-check", s => { if (s != null) LauncherConfig.ForceLegacyMode = true; } },
+                { "no-self-update", s => { if (s != null) LauncherConfig.SelfUpdateEnabled = false; } },
                 { "self-update-url=", s => {
                     if (s == null) return;
-                    LauncherConfig.SetSelfUpdateUrl(s);
-                    LauncherConfig.SetSelfUpdateEnabled(true);
+                    LauncherConfig.SelfUpdateUrl = s;
+                    LauncherConfig.SelfUpdateEnabled = true;
                 } },
-                { "no-delete-update-files", s => { if (s != null) LauncherConfig.SetDeleteUpdateFiles(false); } },
-                { "oauth", s => { if (s != null) LauncherConfig.SetOauthEnabled(true); } },
-                { "no-oauth", s => { if (s != null) LauncherConfig.SetOauthEnabled(false); } },
+                { "update-url=", s => { if (s != null) LauncherConfig.UpdateBaseUrl = s; } },
+                { "authorize-url=", s => { if (s != null) LauncherConfig.AuthorizeUrl = s; } },
+                { "token-url=", s => { if (s != null) LauncherConfig.TokenUrl = s; } },
+                { "no-delete-update-files", s => { if (s != null) LauncherConfig.UpdateCheckEnabled = false; } },
+                { "oauth", s => { if (s != null) LauncherConfig.VerifyFiles = true; } },
+                { "no-oauth", s => { if (s != null) LauncherConfig.VerifyFiles = false; } },
                 { "locale=", s => {
                     if (s == null) return;
                     Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(s);
@@ -158,7 +161,7 @@ internal static class Bootstrapper
     /// loop on a pool thread.
     /// </summary>
     private static void PerformSelfUpdate() {
-        if (!LauncherConfig.SelfUpdateEnabled()) return;
+        if (!LauncherConfig.SelfUpdateEnabled) return;
         // One event is used twice: first to signal that the splash is shown, then to signal that
         // the update work is done. It resets after each WaitOne.
         var closedEvent = new AutoResetEvent(false);
@@ -175,7 +178,7 @@ internal static class Bootstrapper
         ThreadPool.QueueUserWorkItem(_ => {
             try {
                 bool restart = false;
-                using (var manager = new UpdateManager(LauncherConfig.SelfUpdateUrl())) {
+                using (var manager = new UpdateManager(LauncherConfig.SelfUpdateUrl)) {
                     // .Result blocks this pool thread, and failures arrive wrapped in an
                     // AggregateException.
                     var updateInfo = manager.CheckForUpdate().Result;
@@ -192,7 +195,7 @@ internal static class Bootstrapper
                 }
             } catch (Exception ex) {
                 // The exception is captured so it can be rethrown on the calling thread and
-                // reported by Run.
+                // reported by Main.
                 e = ex;
             } finally {
                 // The event is always signalled, otherwise the caller would wait forever.
@@ -213,9 +216,9 @@ internal static class Bootstrapper
     /// </summary>
     private static Settings LoadSettings() {
         try {
-            return new SettingsStore(LauncherConfig.SettingsFilePath()).Load(true);
+            return new SettingsStore(LauncherConfig.SettingsFilePath).Load(true);
         } catch (IOException) {
-            throw new Exception(StringTableResources.LauncherIsAlreadyRunning());
+            throw new Exception(StringTableResources.LauncherIsAlreadyRunning);
         }
     }
 
@@ -230,9 +233,9 @@ internal static class Bootstrapper
 
         Cef.EnableHighDPISupport();
         // The engine's own locale is fixed, while the accept-language header follows the user
-        // culture. The cache path is the folder Run may delete on exit.
+        // culture. The cache path is the folder Main may delete on exit.
         var settings = new CefSettings() {
-            CachePath = Path.Combine(LauncherConfig.AppDataFolder(), "BrowserCache"),
+            CachePath = Path.Combine(LauncherConfig.AppDataFolder, "BrowserCache"),
             Locale = "en-US",
             AcceptLanguageList = string.Join(",", cultures),
             LogSeverity = LogSeverity.Disable,
@@ -253,8 +256,8 @@ internal static class Bootstrapper
         if (string.IsNullOrWhiteSpace(settings.ClientDirectory) || !Directory.Exists(settings.ClientDirectory)) {
             ClientInstallWizard setupForm = new ClientInstallWizard();
 
-            setupForm.SetDirectoryCheck(IsInstallValid);
-            setupForm.SetRepairAction(CopyRepairFiles);
+            setupForm.CheckFiles = IsInstallValid;
+            setupForm.PatchFiles = CopyRepairFiles;
 
             if (setupForm.ShowDialog() == DialogResult.OK) {
                 settings.ClientDirectory = setupForm.targetFolderTextBox.Text;
@@ -307,38 +310,38 @@ internal static class Bootstrapper
     }
 
     private static UpdateController PrepareUpdater(MainForm mainWindow, Settings settings) {
-        var uriBuilder = new UpdateUriBuilder(LauncherConfig.UpdateBaseUrl());
-        uriBuilder.SetUpdateInfoAddress(LauncherConfig.UpdateInfoFileName());
-        uriBuilder.SetUpdateFileBaseAddress(LauncherConfig.UpdatesFolderName());
-        uriBuilder.SetRepairInfoAddress(LauncherConfig.RepairInfoFileName());
-        uriBuilder.SetRepairFileBaseAddress(LauncherConfig.RepairFolderName());
+        var uriBuilder = new UpdateUriBuilder(LauncherConfig.UpdateBaseUrl);
+        uriBuilder.SetUpdateInfoAddress(LauncherConfig.UpdateInfoFileName);
+        uriBuilder.SetUpdateFileBaseAddress(LauncherConfig.UpdatesFolderName);
+        uriBuilder.SetRepairInfoAddress(LauncherConfig.RepairInfoFileName);
+        uriBuilder.SetRepairFileBaseAddress(LauncherConfig.RepairFolderName);
 
-        var credentials = new UpdaterCredentials(null, null, LauncherConfig.ForceLegacyMode());
+        var credentials = new UpdaterCredentials(null, null, LauncherConfig.ForceLegacyMode);
         return new UpdateController(mainWindow, credentials, settings, uriBuilder);
     }
 
     private static GameLauncher PrepareGameLauncher(Settings settings) {
-        var login = new GameLauncher(settings.ClientDirectory, LauncherConfig.GameExecutablePath(), LauncherConfig.GameArgumentsTemplate());
-        login.SetLanguageCode(settings.GameLanguageCode);
-        login.SetSkinName(settings.GameUISkinName);
-        login.SetUiZoom(settings.GameUIScaling);
+        var login = new GameLauncher(settings.ClientDirectory, LauncherConfig.GameExecutablePath, LauncherConfig.GameArgumentsTemplate);
+        login.LanguageCode = settings.GameLanguageCode;
+        login.SkinName = settings.GameUISkinName;
+        login.UiZoom = settings.GameUIScaling;
 
         if (login.IsGameRunning()) {
-            throw new Exception(StringTableResources.GameIsAlreadyRunning());
+            throw new Exception(StringTableResources.GameIsAlreadyRunning);
         }
 
         return login;
     }
 
     private static void AttachEvents(MainForm mainWindow, UpdateController updater, GameLauncher gameLauncher, Settings settings) {
-        mainWindow.forumsButton.Click += (_, _) => Process.Start(LauncherConfig.ForumUrl());
-        mainWindow.discordButton.Click += (_, _) => Process.Start(LauncherConfig.DiscordUrl());
+        mainWindow.forumsButton.Click += (_, _) => Process.Start(LauncherConfig.ForumUrl);
+        mainWindow.discordButton.Click += (_, _) => Process.Start(LauncherConfig.DiscordUrl);
         // While the updater is busy, closing asks first. Yes ends the process at once through
-        // Environment.Exit, so Run's finally block does not execute.
+        // Environment.Exit, so Main's finally block does not execute.
         mainWindow.Closing += (_, e) => {
             if (!updater.GetIsBusy()) return;
             e.Cancel = true;
-            DialogResult result = MessageBox.Show(mainWindow, StringTableResources.UpdaterIsInProcess(), StringTableResources.Warning(), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
+            DialogResult result = MessageBox.Show(mainWindow, StringTableResources.UpdaterIsInProcess, StringTableResources.Warning, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
             if (result == DialogResult.Yes) {
                 Environment.Exit(0);
             }
@@ -367,9 +370,9 @@ internal static class Bootstrapper
                     opt.SetSelectedScale(settings.GameUIScaling);
                     opt.SetHideInstallOptions(true);
                     if (opt.ShowDialog(mainWindow) == DialogResult.OK) {
-                        gameLauncher.SetLanguageCode(opt.GetSelectedLanguageCode());
-                        gameLauncher.SetSkinName(opt.GetSelectedSkin());
-                        gameLauncher.SetUiZoom(opt.GetSelectedScale());
+                        gameLauncher.LanguageCode = opt.GetSelectedLanguageCode();
+                        gameLauncher.SkinName = opt.GetSelectedSkin();
+                        gameLauncher.UiZoom = opt.GetSelectedScale();
                         settings.GameLanguageCode = opt.GetSelectedLanguageCode();
                         settings.GameUISkinName = opt.GetSelectedSkin();
                         settings.GameUIScaling = opt.GetSelectedScale();
@@ -378,13 +381,13 @@ internal static class Bootstrapper
                         return;
                     }
                 }
-                if (LauncherConfig.VerifyFiles()) {
+                if (LauncherConfig.VerifyFiles) {
                     var auth = new AuthenticationDialog();
                     // Cancelling sign-in aborts the launch.
                     if (auth.ShowDialog(mainWindow) != DialogResult.OK) {
                         return;
                     }
-                    gameLauncher.SetAuthToken(auth.AuthCode);
+                    gameLauncher.AuthToken = auth.AuthCode;
                 }
                 gameLauncher.Launch();
                 // Closing ends the launcher through Closed, unless the updater is busy and Closing
@@ -400,11 +403,11 @@ internal static class Bootstrapper
             opt.SetSelectedSkin(settings.GameUISkinName);
             opt.SetSelectedScale(settings.GameUIScaling);
             if (opt.ShowDialog(mainWindow) == DialogResult.OK) {
-                gameLauncher.SetLanguageCode(opt.GetSelectedLanguageCode());
-                gameLauncher.SetSkinName(opt.GetSelectedSkin());
-                gameLauncher.SetUiZoom(opt.GetSelectedScale());
+                gameLauncher.LanguageCode = opt.GetSelectedLanguageCode();
+                gameLauncher.SkinName = opt.GetSelectedSkin();
+                gameLauncher.UiZoom = opt.GetSelectedScale();
                 // Safe mode applies to this session only and is not stored in settings.
-                gameLauncher.SetSafeMode(opt.GetSafeMode());
+                gameLauncher.SafeMode = opt.GetSafeMode();
 
                 settings.GameLanguageCode = opt.GetSelectedLanguageCode();
                 settings.GameUISkinName = opt.GetSelectedSkin();

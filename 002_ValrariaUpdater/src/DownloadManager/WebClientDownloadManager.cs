@@ -249,16 +249,7 @@ namespace Valraria.Updater.DownloadManager
 
         protected static string GetMd5HashFile(FileInfo fileInfo)
         {
-            var sb = new StringBuilder();
-            var md5 = MD5.Create();
-
-            using (var stream = fileInfo.OpenRead())
-            {
-                foreach (var b in md5.ComputeHash(stream))
-                    sb.Append(b.ToString("x2"));
-            }
-
-            return sb.ToString();
+            return Valraria.Patching.PatchReader.HashUtil.GetMd5HashFile(fileInfo);
         }
 
         #endregion

@@ -35,9 +35,9 @@ namespace PelmeVel.Models {
         public override string ToString() {
             var text = DisplayName;
 
-            if(Experimental) text += StringTableResources.LanguageExperimentalLabel();
-            if(Outdated) text += StringTableResources.LanguageOutdatedLabel();
-            if(CommunitySupported) text += StringTableResources.LanguageCommunitySupportedLabel();
+            if(Experimental) text += StringTableResources.LanguageExperimentalLabel;
+            if(Outdated) text += StringTableResources.LanguageOutdatedLabel;
+            if(CommunitySupported) text += StringTableResources.LanguageCommunitySupportedLabel;
 
             // With no flag set this returns DisplayName unchanged, null included. A null
             // DisplayName with a flag set yields just the labels.
