@@ -224,7 +224,7 @@ public static class Ui
     {
         Form box = WaitForForm<Form>(f => f.GetType().Name == "MessageBoxForm");
         string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
-        box.Invoke(new MethodInvoker(() => box.Controls.OfType<Button>().First(b => b.DialogResult == answer).PerformClick()));
+        box.Invoke(new MethodInvoker(() => box.DialogResult = answer));
         return text;
     }
 }
