@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using PelmeVel.Models;
 using Xunit;
@@ -47,7 +48,7 @@ public class GameTests : TestBase
     /// <summary>
     /// The main window joined as Bootstrapper joins it, its update info loaded from the sample feed.
     /// </summary>
-    private MainForm Attach(Settings settings, TestServer feed)
+    private MainForm Attach(Settings settings, TestServer feed, StrongBox<bool> closing = null)
     {
         NewFeed(feed.BaseUrl);
         LauncherConfig.UpdateBaseUrl = feed.BaseUrl;
@@ -57,6 +58,13 @@ public class GameTests : TestBase
         var game = (GameLauncher)CallPrivate(typeof(Bootstrapper), "PrepareGameLauncher", settings);
         game.Servers = updater.GetLatestUpdateInfo().Servers;
         CallPrivate(typeof(Bootstrapper), "AttachEvents", form, updater, game, settings);
+        // The launcher ends its message loop once the main window is closed; the tests' loop stays.
+        form.Closing += (_, e) =>
+        {
+            if (closing != null)
+                closing.Value = true;
+            e.Cancel = true;
+        };
         return form;
     }
 
@@ -72,7 +80,8 @@ public class GameTests : TestBase
         using (var signIn = SignInTests.NewSignInServer())
         {
             SignInTests.PointAt(signIn);
-            var form = Attach(settings, feed);
+            var closing = new StrongBox<bool>();
+            var form = Attach(settings, feed, closing);
 
             Ui.Post(() => form.startButton.PerformClick());
             var options = Ui.WaitForForm<OptionsDialog>();
@@ -80,7 +89,7 @@ public class GameTests : TestBase
             Assert.Equal(StringTableResources.LanguageOutdatedWarningText, Ui.AnswerMessageBox(DialogResult.Yes));
 
             Assert.Contains("LangCode=3 SkinName= UIZoom=100 SafeMode=0 AuthToken=token-123", GameCommandLine(client));
-            WaitUntil(() => form.IsDisposed || !form.Visible);
+            WaitUntil(() => closing.Value);
             Assert.Equal(1, signIn.Count("POST /token"));
         }
     }

@@ -149,21 +149,23 @@ public abstract class TestBase : IDisposable
 }
 
 /// <summary>
-/// A message loop on its own STA thread, for the forms under test. Application.Exit ends it, so it
-/// starts again when needed.
+/// A message loop on its own STA thread, for the forms under test.
 /// </summary>
 public static class Ui
 {
     private static Control _marshal;
+    private static Thread _thread;
+
+    private static bool IsRunning => _thread != null && _thread.IsAlive;
 
     private static Control Marshal
     {
         get
         {
-            if (_marshal == null || !_marshal.IsHandleCreated || _marshal.IsDisposed)
+            if (!IsRunning)
             {
                 var ready = new ManualResetEvent(false);
-                var thread = new Thread(() =>
+                var thread = _thread = new Thread(() =>
                 {
                     _marshal = new Control();
                     _marshal.CreateControl();
