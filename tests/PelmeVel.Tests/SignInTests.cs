@@ -50,7 +50,8 @@ public class SignInTests : TestBase
             dialog = new AuthenticationDialog();
             closed(dialog.ShowDialog());
         });
-        return Ui.WaitForForm<AuthenticationDialog>();
+        WaitUntil(() => dialog != null);
+        return dialog;
     }
 
     [Fact]
