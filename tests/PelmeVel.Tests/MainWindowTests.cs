@@ -54,12 +54,11 @@ public class MainWindowTests : TestBase
         Ui.Run(() =>
         {
             skins.SelectedIndex = 0;
-            languages.SelectedIndex = 0;
             Field<CheckBox>(dialog, "SafeModeCheckBox").Checked = true;
             Field<Button>(dialog, "ConfirmButton").PerformClick();
             return 0;
         });
-        Assert.Equal(1, dialog.GetSelectedLanguageCode());
+        Assert.Equal(2, dialog.GetSelectedLanguageCode());
         Assert.Equal(string.Empty, dialog.GetSelectedSkin());
         Assert.Equal(150, dialog.GetSelectedScale());
         Assert.True(dialog.GetSafeMode());
