@@ -111,7 +111,7 @@ namespace Squirrel
 
             byte[] package = _client.DownloadData(new Uri(_feed, release.Filename));
             string hash;
-            using (var sha1 = System.Security.Cryptography.SHA1.Create())
+            using (var sha1 = SHA1.Create())
                 hash = string.Concat(sha1.ComputeHash(package).Select(b => b.ToString("x2")));
             if (!hash.Equals(release.SHA1, StringComparison.OrdinalIgnoreCase))
                 throw new InvalidDataException(string.Format("The package {0} does not match its SHA1.", release.Filename));
