@@ -244,8 +244,9 @@ internal partial class OptionsDialog : Form
 	}
 
 	/// <summary>
-	/// Runs before FormClosing, so the selections are already stored even if a warning then keeps
-	/// the dialog open.
+	/// Runs before FormClosing on .NET; under Mono the button's Click comes after it, so FormClosing
+	/// calls this first too. Either way the selections are stored before the warnings judge them,
+	/// even if a warning then keeps the dialog open.
 	/// </summary>
 	private void ConfirmButton_Click(object sender, EventArgs e)
 	{
@@ -277,6 +278,7 @@ internal partial class OptionsDialog : Form
 		// Only confirming triggers the warnings; cancelling or the close box closes without them.
 		if (DialogResult == DialogResult.OK)
 		{
+			ConfirmButton_Click(sender, e);
 			// Check for cancellation conditions.
 			UpdateInfoLanguage updateInfoLanguage = GetGameLanguages().FirstOrDefault(l => l.LangCode == GetSelectedLanguageCode());
 			if (updateInfoLanguage != null)

@@ -45,29 +45,6 @@ public class GameTests : TestBase
         Assert.Throws<FileNotFoundException>(() => game.Launch());
     }
 
-    /// <summary>
-    /// The main window joined as Bootstrapper joins it, its update info loaded from the sample feed.
-    /// </summary>
-    private MainForm Attach(Settings settings, TestServer feed, StrongBox<bool> closing = null)
-    {
-        NewFeed(feed.BaseUrl);
-        LauncherConfig.UpdateBaseUrl = feed.BaseUrl;
-        var form = Ui.NewMainForm();
-        var updater = (UpdateController)CallPrivate(typeof(Bootstrapper), "PrepareUpdater", form, settings);
-        updater.CheckForUpdates();
-        var game = (GameLauncher)CallPrivate(typeof(Bootstrapper), "PrepareGameLauncher", settings);
-        game.Servers = updater.GetLatestUpdateInfo().Servers;
-        CallPrivate(typeof(Bootstrapper), "AttachEvents", form, updater, game, settings);
-        // The launcher ends its message loop once the main window is closed; the tests' loop stays.
-        form.Closing += (_, e) =>
-        {
-            if (closing != null)
-                closing.Value = true;
-            e.Cancel = true;
-        };
-        return form;
-    }
-
     [Fact]
     public void StartAsksForOptionsForAnOutdatedLanguageThenSignsInAndStartsTheGame()
     {

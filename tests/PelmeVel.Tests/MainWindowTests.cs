@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using CefSharp;
 using CefSharp.WinForms;
 using CredentialManagement;
@@ -17,52 +16,53 @@ using Xunit;
 /// </summary>
 public class MainWindowTests : TestBase
 {
-    private static UpdateInfo SampleUpdateInfo()
-    {
-        using (var reader = File.OpenRead(Path.Combine(RepoRoot, "stubs", "feed", "UpdateInfo.xml")))
-            return (UpdateInfo)new XmlSerializer(typeof(UpdateInfo)).Deserialize(reader);
-    }
-
     [Fact]
-    public void OptionsDialogOffersInstalledLanguagesAndSkinsAndReturnsTheChoice()
+    public void GameOptionsOfferInstalledLanguagesAndSkinsWarnOfTheChosenLanguageAndStoreTheChoice()
     {
         string client = NewClient();
         Directory.CreateDirectory(Path.Combine(client, "Data", "Language", "en"));
         Directory.CreateDirectory(Path.Combine(client, "Data", "Language", "de"));
         Directory.CreateDirectory(Path.Combine(client, "Data", "Skin"));
         File.WriteAllText(Path.Combine(client, "Data", "Skin", "Classic.fpk"), "skin");
-
-        var dialog = Ui.Run(() =>
+        var settings = NewSettings(client, 3);
+        settings.GameLanguageCode = 1;
+        settings.GameUISkinName = "Classic";
+        settings.GameUIScaling = 150;
+        using (var feed = TestServer.ForFolder(Path.Combine(Temp, "feed")))
         {
-            var options = new OptionsDialog(client, SampleUpdateInfo());
-            options.SetSelectedLanguageCode(2);
-            options.SetSelectedSkin("Classic");
-            options.SetSelectedScale(150);
-            options.Show();
-            return options;
-        });
-        var languages = Field<ComboBox>(dialog, "LanguageComboBox");
-        var skins = Field<ComboBox>(dialog, "SkinComboBox");
+            var form = Attach(settings, feed);
+            Ui.Post(() => form.gameOptionsMenuItem.PerformClick());
+            var dialog = Ui.WaitForForm<OptionsDialog>();
+            var languages = Field<ComboBox>(dialog, "LanguageComboBox");
+            var skins = Field<ComboBox>(dialog, "SkinComboBox");
 
-        Assert.Equal(new[] { "English", "Deutsch" + StringTableResources.LanguageExperimentalLabel }, languages.Items.Cast<object>().Select(i => i.ToString()));
-        Assert.Equal(1, languages.SelectedIndex);
-        Assert.Equal(new[] { StringTableResources.DefaultSkinName, "Classic" }, skins.Items.Cast<object>().Select(i => i.ToString()));
-        Assert.Equal("Classic", skins.SelectedItem.ToString());
-        Assert.Equal("150%", Field<ComboBox>(dialog, "UIScalingComboBox").SelectedItem.ToString());
-        Assert.Equal(string.Format(LauncherConfig.TranslationBadgeUrl, "de"), Field<PictureBox>(dialog, "TranslationProgressPictureBox").ImageLocation);
+            Assert.Equal(new[] { "English", "Deutsch" + StringTableResources.LanguageExperimentalLabel }, languages.Items.Cast<object>().Select(i => i.ToString()));
+            Assert.Equal(0, languages.SelectedIndex);
+            Assert.Equal(new[] { StringTableResources.DefaultSkinName, "Classic" }, skins.Items.Cast<object>().Select(i => i.ToString()));
+            Assert.Equal("Classic", skins.SelectedItem.ToString());
+            Assert.Equal("150%", Field<ComboBox>(dialog, "UIScalingComboBox").SelectedItem.ToString());
+            Assert.Equal(string.Format(LauncherConfig.TranslationBadgeUrl, "en"), Field<PictureBox>(dialog, "TranslationProgressPictureBox").ImageLocation);
 
-        Ui.Run(() =>
-        {
-            skins.SelectedIndex = 0;
-            Field<CheckBox>(dialog, "SafeModeCheckBox").Checked = true;
-            Field<Button>(dialog, "ConfirmButton").PerformClick();
-            return 0;
-        });
-        Assert.Equal(2, dialog.GetSelectedLanguageCode());
-        Assert.Equal(string.Empty, dialog.GetSelectedSkin());
-        Assert.Equal(150, dialog.GetSelectedScale());
-        Assert.True(dialog.GetSafeMode());
-        Ui.Run(() => { dialog.Dispose(); return 0; });
+            var confirm = Field<Button>(dialog, "ConfirmButton");
+            dialog.BeginInvoke(new MethodInvoker(() =>
+            {
+                languages.SelectedIndex = 1;
+                skins.SelectedIndex = 0;
+                Field<CheckBox>(dialog, "SafeModeCheckBox").Checked = true;
+                confirm.PerformClick();
+            }));
+            Assert.Equal(StringTableResources.LanguageExperimentalWarningText, Ui.AnswerMessageBox(DialogResult.No));
+            Assert.True(Ui.Run(() => dialog.Visible));
+            Assert.Equal(1, settings.GameLanguageCode);
+
+            dialog.BeginInvoke(new MethodInvoker(confirm.PerformClick));
+            Assert.Equal(StringTableResources.LanguageExperimentalWarningText, Ui.AnswerMessageBox(DialogResult.Yes));
+            WaitUntil(() => settings.GameLanguageCode == 2);
+            Assert.Equal(string.Empty, settings.GameUISkinName);
+            Assert.Equal(150, settings.GameUIScaling);
+            Assert.True(dialog.GetSafeMode());
+            Ui.Run(() => { form.Dispose(); return 0; });
+        }
     }
 
     [Fact]

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -90,6 +91,29 @@ public abstract class TestBase : IDisposable
         settings.ClientDirectory = clientDirectory;
         settings.CurrentClientVersion = version;
         return settings;
+    }
+
+    /// <summary>
+    /// The main window joined as Bootstrapper joins it, its update info loaded from the sample feed.
+    /// </summary>
+    protected MainForm Attach(Settings settings, TestServer feed, StrongBox<bool> closing = null)
+    {
+        NewFeed(feed.BaseUrl);
+        LauncherConfig.UpdateBaseUrl = feed.BaseUrl;
+        var form = Ui.NewMainForm();
+        var updater = (UpdateController)CallPrivate(typeof(Bootstrapper), "PrepareUpdater", form, settings);
+        updater.CheckForUpdates();
+        var game = (GameLauncher)CallPrivate(typeof(Bootstrapper), "PrepareGameLauncher", settings);
+        game.Servers = updater.GetLatestUpdateInfo().Servers;
+        CallPrivate(typeof(Bootstrapper), "AttachEvents", form, updater, game, settings);
+        // The launcher ends its message loop once the main window is closed; the tests' loop stays.
+        form.Closing += (_, e) =>
+        {
+            if (closing != null)
+                closing.Value = true;
+            e.Cancel = true;
+        };
+        return form;
     }
 
     protected static object CallPrivate(Type type, string name, params object[] args)
