@@ -41,7 +41,10 @@ public class MainWindowTests : TestBase
             Assert.Equal(new[] { StringTableResources.DefaultSkinName, "Classic" }, skins.Items.Cast<object>().Select(i => i.ToString()));
             Assert.Equal("Classic", skins.SelectedItem.ToString());
             Assert.Equal("150%", Field<ComboBox>(dialog, "UIScalingComboBox").SelectedItem.ToString());
-            Assert.Equal(string.Format(LauncherConfig.TranslationBadgeUrl, "en"), Field<PictureBox>(dialog, "TranslationProgressPictureBox").ImageLocation);
+            var badge = Field<PictureBox>(dialog, "TranslationProgressPictureBox");
+            Assert.Equal(string.Format(LauncherConfig.TranslationBadgeUrl, "en"), badge.ImageLocation);
+            // Mono's PictureBox can't start a second badge load while the first is pending.
+            WaitUntil(() => Ui.Run(() => badge.Image != badge.InitialImage));
 
             var confirm = Field<Button>(dialog, "ConfirmButton");
             dialog.BeginInvoke(new MethodInvoker(() =>
@@ -52,7 +55,8 @@ public class MainWindowTests : TestBase
                 confirm.PerformClick();
             }));
             Assert.Equal(StringTableResources.LanguageExperimentalWarningText, Ui.AnswerMessageBox(DialogResult.No));
-            Assert.True(Ui.Run(() => dialog.Visible));
+            // The dialog stays open; its buttons take clicks again once the warning has gone.
+            WaitUntil(() => Ui.Run(() => confirm.CanSelect));
             Assert.Equal(1, settings.GameLanguageCode);
 
             dialog.BeginInvoke(new MethodInvoker(confirm.PerformClick));

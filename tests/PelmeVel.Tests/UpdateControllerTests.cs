@@ -61,10 +61,20 @@ public class UpdateControllerTests : TestBase
         Assert.False(updater.GetIsBusy());
     }
 
+    /// <summary>
+    /// Mono's X11 driver keeps one caret for all threads: a paint on the tests' UI thread while the
+    /// login dialog on the update thread drops its caret can crash it, so that thread shows no window.
+    /// </summary>
+    private static void HideWindows()
+    {
+        Ui.Run(() => { Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToList().ForEach(f => f.Hide()); return 0; });
+    }
+
     [Fact]
     public void CheckForUpdatesAsksForTheLoginOnceAndFailsWhenItIsCancelled()
     {
         var updater = NewUpdater(NewSettings(NewClient(), 0), "player:secret");
+        HideWindows();
 
         Task check = Task.Run(() => updater.CheckForUpdates());
         var dialog = Ui.WaitForForm<CredentialsRequestDialog>();
@@ -82,6 +92,7 @@ public class UpdateControllerTests : TestBase
 
         Directory.Delete(Path.Combine(Temp, "config", "Credentials"), true);
         var stale = NewUpdater(NewSettings(NewClient("client2"), 0), "player:secret");
+        HideWindows();
         check = Task.Run(() => stale.CheckForUpdates());
         dialog = Ui.WaitForForm<CredentialsRequestDialog>();
         dialog.Invoke(new MethodInvoker(() => dialog.DialogResult = DialogResult.Cancel));
