@@ -111,13 +111,15 @@ public class ClientInstallWizard : Form
 		// update is visible.
 		WizardPages.SelectedIndex++;
 		bool patchResult = false;
-		// Patching runs on a pool thread so the form keeps repainting. Progress reaches the bar
-		// through Invoke.
+		string originalFolder = OriginalGameFolderTextBox.Text;
+		string targetFolder = targetFolderTextBox.Text;
+		// Patching runs on a pool thread so the form keeps repainting; the folders are read above,
+		// on the UI thread. Progress reaches the bar through Invoke.
 		await Task.Run(() =>
 		               	{
 		               		try
 		               		{
-		               			PatchFiles?.Invoke(OriginalGameFolderTextBox.Text, targetFolderTextBox.Text, PatchProgress);
+		               			PatchFiles?.Invoke(originalFolder, targetFolder, PatchProgress);
 		               			patchResult = true;
 		               		}
 		               		catch (Exception ex)

@@ -33,9 +33,9 @@ internal static class LauncherConfig
     /// </summary>
     public static string TranslationBadgeUrl { get; set; } = "https://translate.gamehub.example/widgets/game/{0}/88x31-grey.png";
 
-    public static float PanelWidth = 70f;
+    public static float MinimumInstallMatchPercent = 70f;
 
-    public static float PanelSpacing = 20f;
+    public static float MinimumRepairPassPercent = 20f;
 
     public static bool UpdateCheckEnabled { get; set; } = true;
 

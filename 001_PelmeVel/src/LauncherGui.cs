@@ -337,6 +337,7 @@ public class ImageProgressBar : Control
 		TextureBrush tbrushnotcompleted = new TextureBrush(_notFinishedImage);
 		tbrushnotcompleted.ScaleTransform((float)ClientRectangle.Width / _notFinishedImage.Width, (float)ClientRectangle.Height / _notFinishedImage.Height);
 		args.Graphics.FillRectangle(tbrushnotcompleted, ClientRectangle);
+		tbrushnotcompleted.Dispose();
 
 		Rectangle progressBar = ClientRectangle;
 		// Integer math, multiply first: width 200, value 30, maximum 100 gives 60 px. A maximum of
@@ -348,6 +349,7 @@ public class ImageProgressBar : Control
 		// reveals more of the image instead of squeezing it.
 		tbrush.ScaleTransform((float)ClientRectangle.Width / _finishedImage.Width, (float)ClientRectangle.Height / _finishedImage.Height);
 		args.Graphics.FillRectangle(tbrush, progressBar);
+		tbrush.Dispose();
 
 		// draw the text centered with offset;
 		if (Text != null)

@@ -429,7 +429,7 @@ internal class UpdateController
             // This is the share of files that already pass, as a percentage. For example, 200
             // files with 30 queued give 85.
             float checkProgress = (repairInfo.Files.Length - downloadManager.QueueSize) / (float) repairInfo.Files.Length * 100;
-            if (checkProgress < LauncherConfig.PanelSpacing)
+            if (checkProgress < LauncherConfig.MinimumRepairPassPercent)
             {
                 throw new UpdateException(StringTableResources.CriticalFilesMissing);
             }

@@ -234,6 +234,7 @@ internal partial class OptionsDialog : Form
 		}
 
 		InstallationPathTextBox.Text = _installPath;
+		SafeModeCheckBox.Checked = GetSafeMode();
 		// The safe mode box is only hidden; ConfirmButton_Click still reads its Checked state.
 		if (GetHideInstallOptions())
 		{

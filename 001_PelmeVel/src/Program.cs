@@ -287,7 +287,7 @@ internal static class Bootstrapper
             // The cast comes before dividing. For example, 45 of 50 gives 90, whereas integer
             // division would give 0.
             float percentage = (float)matchingCount / repairInfo.Files.Length * 100f;
-            return percentage >= LauncherConfig.PanelWidth;
+            return percentage >= LauncherConfig.MinimumInstallMatchPercent;
         }
     }
 
@@ -402,6 +402,7 @@ internal static class Bootstrapper
             opt.SetSelectedLanguageCode(settings.GameLanguageCode);
             opt.SetSelectedSkin(settings.GameUISkinName);
             opt.SetSelectedScale(settings.GameUIScaling);
+            opt.SetSafeMode(gameLauncher.SafeMode);
             if (opt.ShowDialog(mainWindow) == DialogResult.OK) {
                 gameLauncher.LanguageCode = opt.GetSelectedLanguageCode();
                 gameLauncher.SkinName = opt.GetSelectedSkin();

@@ -61,7 +61,7 @@ public class BootstrapperTests : TestBase
     }
 
     [Fact]
-    public void InstallCheckWantsPanelWidthPercentOfTheOriginalFiles()
+    public void InstallCheckWantsTheMinimumShareOfTheOriginalFiles()
     {
         Action<int, int> progress = (_, _) => { };
         string original = Path.Combine(RepoRoot, "stubs", "OriginalClient");

@@ -65,6 +65,13 @@ public class MainWindowTests : TestBase
             Assert.Equal(string.Empty, settings.GameUISkinName);
             Assert.Equal(150, settings.GameUIScaling);
             Assert.True(dialog.GetSafeMode());
+
+            // Opened again, the dialog shows the safe mode chosen before.
+            var first = dialog;
+            Ui.Post(() => form.gameOptionsMenuItem.PerformClick());
+            dialog = Ui.WaitForForm<OptionsDialog>(d => d != first);
+            Assert.True(Ui.Run(() => Field<CheckBox>(dialog, "SafeModeCheckBox").Checked));
+            dialog.Invoke(new MethodInvoker(() => dialog.DialogResult = DialogResult.Cancel));
             Ui.Run(() => { form.Dispose(); return 0; });
         }
     }
