@@ -67,11 +67,10 @@ public class MainWindowTests : TestBase
             Assert.True(dialog.GetSafeMode());
 
             // Opened again, the dialog shows the safe mode chosen before.
-            var first = dialog;
             Ui.Post(() => form.gameOptionsMenuItem.PerformClick());
-            dialog = Ui.WaitForForm<OptionsDialog>(d => d != first);
-            Assert.True(Ui.Run(() => Field<CheckBox>(dialog, "SafeModeCheckBox").Checked));
-            dialog.Invoke(new MethodInvoker(() => dialog.DialogResult = DialogResult.Cancel));
+            var again = Ui.WaitForForm<OptionsDialog>(d => d != dialog);
+            Assert.True(Ui.Run(() => Field<CheckBox>(again, "SafeModeCheckBox").Checked));
+            again.Invoke(new MethodInvoker(() => again.DialogResult = DialogResult.Cancel));
             Ui.Run(() => { form.Dispose(); return 0; });
         }
     }
