@@ -36,7 +36,7 @@ public class SignInTests : TestBase
         });
     }
 
-    public static void PointAt(TestServer server)
+    internal static void PointAt(TestServer server)
     {
         LauncherConfig.AuthorizeUrl = server.BaseUrl + "authorize";
         LauncherConfig.TokenUrl = server.BaseUrl + "token";
