@@ -15,7 +15,6 @@ using Valraria.Updater.Xml;
 using Valraria.Patching.PatchReader;
 namespace Valraria.Updater
 {
-	#region Partial Content: #1 Classes\LibUpdate\Updater\RepairItem.cs
 /// <summary>
 /// RepairItem class
 /// </summary>
@@ -87,10 +86,6 @@ namespace Valraria.Updater
 		}
 	}
 
-#endregion
-
-
-	#region Partial Content: #2 Classes\LibUpdate\Updater\UpdaterWebClient.cs
 /// <summary>
 /// WebClient that uses UTF-8 and credentials.
 /// </summary>
@@ -116,10 +111,6 @@ namespace Valraria.Updater
 		
 	}
 
-#endregion
-
-
-	#region Partial Content: #3 Classes\LibUpdate\Updater\Update.cs
 /// <summary>
 /// Update class
 /// </summary>
@@ -206,10 +197,6 @@ namespace Valraria.Updater
 		}
 	}
 
-#endregion
-
-
-	#region Partial Content: #4 Classes\LibUpdate\Updater\UpdateAddressHelper.cs
 /// <summary>
 /// UpdateAddressHelper class
 /// </summary>
@@ -258,10 +245,6 @@ namespace Valraria.Updater
 		}
 	}
 
-#endregion
-
-
-	#region Partial Content: #5 Classes\LibUpdate\Updater\Xml\RepairInfo.cs
 namespace Xml {
     /// <remarks/> 
     [Serializable]
@@ -340,10 +323,7 @@ namespace Xml {
         { get; set; } 
     } 
 } 
-#endregion
 
-
-	#region Partial Content: #6 Classes\LibUpdate\Updater\Xml\UpdateInfo.cs
 namespace Xml {
 
     /// <remarks/> 
@@ -394,9 +374,7 @@ namespace Xml {
 #endregion
     } 
 } 
-	#endregion
 
-	#region Partial Content: #8 Classes\LibUpdate\Updater\Xml\UpdateInfoUpdates.cs
 namespace Xml {
 
     /// <remarks/> 
@@ -486,9 +464,7 @@ namespace Xml {
 #endregion
     } 
 } 
-	#endregion
 
-	#region Partial Content: #10 Classes\LibUpdate\Updater\Xml\UpdateInfoUpdatesUpdate.cs
 namespace Xml {
 
     /// <remarks/> 
@@ -515,10 +491,7 @@ namespace Xml {
         { get; set; } 
     } 
 } 
-#endregion
 
-
-	#region Partial Content: #11 Classes\LibUpdate\Updater\Xml\UpdateNotFoundException.cs
 namespace Xml {
     /// <summary>
     /// The exception that is thrown when an update is required but not available.
@@ -536,8 +509,6 @@ namespace Xml {
     }
 }
 
-#endregion
-	#region Partial Content: #12 Classes\UpdateExecutor\UpdateExecuteStartedEventArgs.cs
 namespace UpdateExecutor {
     public class UpdateExecuteStartedEventArgs : EventArgs
     {
@@ -551,10 +522,6 @@ namespace UpdateExecutor {
     }
 }
 
-#endregion
-
-
-	#region Partial Content: #13 Classes\UpdateExecutor\UpdateProgressChangedEventArgs.cs
 namespace UpdateExecutor {
     public class UpdateProgressChangedEventArgs : EventArgs
     {
@@ -583,10 +550,6 @@ namespace UpdateExecutor {
     }
 }
 
-#endregion
-
-
-	#region Partial Content: #14 Classes\UpdateExecutor\UpdateExecuteCompletedEventArgs.cs
 namespace UpdateExecutor {
     public class UpdateExecuteCompletedEventArgs : EventArgs
     {
@@ -600,10 +563,6 @@ namespace UpdateExecutor {
     }
 }
 
-#endregion
-
-
-	#region Partial Content: #15 Classes\UpdateExecutor\UpdateErrorEventArgs.cs
 namespace UpdateExecutor {
     public class UpdateErrorEventArgs : EventArgs
     {
@@ -621,10 +580,6 @@ namespace UpdateExecutor {
     }
 }
 
-#endregion
-
-
-	#region Partial Content: #16 Classes\UpdateExecutor\UpdateExecutor.cs
 namespace UpdateExecutor {
 /// <summary>
 /// UpdateExecutor class
@@ -809,5 +764,4 @@ namespace UpdateExecutor {
 	}
 }
 
-#endregion
 }
