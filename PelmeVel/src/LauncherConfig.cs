@@ -37,7 +37,7 @@ internal static class LauncherConfig
 
     public static float MinimumRepairPassPercent = 20f;
 
-    public static bool UpdateCheckEnabled { get; set; } = true;
+    public static bool DeleteUpdateFiles { get; set; } = true;
 
     public static string UpdateBaseUrl { get; set; } = "https://update.gamehub.example/";
     public static string UpdateInfoFileName { get; set; } = "UpdateInfo.xml";
@@ -46,7 +46,7 @@ internal static class LauncherConfig
     public static string UpdatesFolderName { get; set; } = "Updates";
     public static string RepairFolderName { get; set; } = "Repair";
 
-    public static bool ForceLegacyMode { get; set; } = false;
+    public static bool ForceProxyCheck { get; set; } = false;
 
     public static string GameExecutablePath { get; set; } = "System/RagII.exe";
     /// <summary>
@@ -69,7 +69,7 @@ internal static class LauncherConfig
         { 175, "175%" },
         { 200, "200%" }
     };
-    public static bool VerifyFiles { get; set; } = true;
+    public static bool UseOAuth { get; set; } = true;
 
     public static string ClientId { get; set; } = "00000000-0000-0000-0000-000000000000";
     public static string ClientScope { get; set; } = "gameserver.login";
@@ -78,5 +78,5 @@ internal static class LauncherConfig
     public static string TokenUrl { get; set; } = "https://id.gamehub.example/connect/token";
 
     public static bool ForceOffline { get; set; } = false;
-    public static bool DisableTelemetry { get; set; } = false;
+    public static bool DeleteBrowserCacheOnExit { get; set; } = false;
 }

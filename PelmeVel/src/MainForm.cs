@@ -113,7 +113,7 @@ public partial class MainForm : Form
     private void ClearCookiesMenuItem_Click(object sender, EventArgs e)
     {            
         Cef.GetGlobalCookieManager().DeleteCookies();
-        LauncherConfig.DisableTelemetry = true;
+        LauncherConfig.DeleteBrowserCacheOnExit = true;
 
         MessageBox.Show(StringTableResources.ClearBrowsingDataMessage,
                         StringTableResources.ClearBrowsingDataTitle,

@@ -96,7 +96,7 @@ internal static class Bootstrapper
             // This runs on normal exit and on error. The cache folder is deleted only after
             // Shutdown, once the engine has stopped using it.
             Cef.Shutdown();
-            if (LauncherConfig.DisableTelemetry) {
+            if (LauncherConfig.DeleteBrowserCacheOnExit) {
                 string cachePath = Path.Combine(LauncherConfig.AppDataFolder, "BrowserCache");
                 if (Directory.Exists(cachePath)) {
                     Directory.Delete(cachePath, true);
@@ -131,7 +131,7 @@ internal static class Bootstrapper
     private static void ParseCommandLine(string[] args) {
         try {
             OptionSet options = new OptionSet {
-                { "force-proxy-check", s => { if (s != null) LauncherConfig.ForceLegacyMode = true; } },
+                { "force-proxy-check", s => { if (s != null) LauncherConfig.ForceProxyCheck = true; } },
                 { "no-self-update", s => { if (s != null) LauncherConfig.SelfUpdateEnabled = false; } },
                 { "self-update-url=", s => {
                     if (s == null) return;
@@ -141,9 +141,9 @@ internal static class Bootstrapper
                 { "update-url=", s => { if (s != null) LauncherConfig.UpdateBaseUrl = s; } },
                 { "authorize-url=", s => { if (s != null) LauncherConfig.AuthorizeUrl = s; } },
                 { "token-url=", s => { if (s != null) LauncherConfig.TokenUrl = s; } },
-                { "no-delete-update-files", s => { if (s != null) LauncherConfig.UpdateCheckEnabled = false; } },
-                { "oauth", s => { if (s != null) LauncherConfig.VerifyFiles = true; } },
-                { "no-oauth", s => { if (s != null) LauncherConfig.VerifyFiles = false; } },
+                { "no-delete-update-files", s => { if (s != null) LauncherConfig.DeleteUpdateFiles = false; } },
+                { "oauth", s => { if (s != null) LauncherConfig.UseOAuth = true; } },
+                { "no-oauth", s => { if (s != null) LauncherConfig.UseOAuth = false; } },
                 { "locale=", s => {
                     if (s == null) return;
                     Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(s);
@@ -316,7 +316,7 @@ internal static class Bootstrapper
         uriBuilder.SetRepairInfoAddress(LauncherConfig.RepairInfoFileName);
         uriBuilder.SetRepairFileBaseAddress(LauncherConfig.RepairFolderName);
 
-        var credentials = new UpdaterCredentials(null, null, LauncherConfig.ForceLegacyMode);
+        var credentials = new UpdaterCredentials(null, null, LauncherConfig.ForceProxyCheck);
         return new UpdateController(mainWindow, credentials, settings, uriBuilder);
     }
 
@@ -381,7 +381,7 @@ internal static class Bootstrapper
                         return;
                     }
                 }
-                if (LauncherConfig.VerifyFiles) {
+                if (LauncherConfig.UseOAuth) {
                     var auth = new AuthenticationDialog();
                     // Cancelling sign-in aborts the launch.
                     if (auth.ShowDialog(mainWindow) != DialogResult.OK) {

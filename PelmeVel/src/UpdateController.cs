@@ -309,7 +309,7 @@ internal class UpdateController
                     GetForm().processProgressBar.SetText(String.Format(StringTableResources.WaitingForDownloadWithProgress, readyPos, totalItems), (int) readyPos);
                     TaskbarProgress.SetProgressValue(GetForm().Handle, readyPos, totalItems);
                 }));
-                if (LauncherConfig.UpdateCheckEnabled)
+                if (LauncherConfig.DeleteUpdateFiles)
                 {
                     File.Delete(args.Update.SaveLocation);
                 }

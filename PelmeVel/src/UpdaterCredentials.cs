@@ -4,13 +4,13 @@ internal class UpdaterCredentials
 {
 	private string username;
 	private string password;
-	private bool preAuthenticate;
+	private bool proxyCheck;
 
-	public UpdaterCredentials(string username = null, string password = null, bool preAuthenticate = false)
+	public UpdaterCredentials(string username = null, string password = null, bool proxyCheck = false)
 	{
 		SetUsername(username);
 		SetPassword(password);
-		SetPreAuthenticate(preAuthenticate);
+		SetProxyCheck(proxyCheck);
 	}
 
 	public string GetUsername()
@@ -33,14 +33,14 @@ internal class UpdaterCredentials
 		password = value;
 	}
 
-	public bool GetPreAuthenticate()
+	public bool GetProxyCheck()
 	{
-		return preAuthenticate;
+		return proxyCheck;
 	}
 
-	public void SetPreAuthenticate(bool value)
+	public void SetProxyCheck(bool value)
 	{
-		preAuthenticate = value;
+		proxyCheck = value;
 	}
 
 	/// <summary>
@@ -49,6 +49,6 @@ internal class UpdaterCredentials
 	/// </summary>
 	public UpdaterWebClient CreateClient()
 	{
-		return new UpdaterWebClient(GetUsername(), GetPassword(), GetPreAuthenticate());
+		return new UpdaterWebClient(GetUsername(), GetPassword(), GetProxyCheck());
 	}
 }

@@ -29,9 +29,9 @@ public class BootstrapperTests : TestBase
         ParseCommandLine("--force-proxy-check", "--no-delete-update-files", "--no-oauth", "--self-update-url=http://self.test/",
             "--update-url=http://update.test/", "--authorize-url=http://id.test/authorize", "--token-url=http://id.test/token");
 
-        Assert.True(((UpdateController)CallPrivate(typeof(Bootstrapper), "PrepareUpdater", null, new Settings())).GetCredentials().GetPreAuthenticate());
-        Assert.False(LauncherConfig.UpdateCheckEnabled);
-        Assert.False(LauncherConfig.VerifyFiles);
+        Assert.True(((UpdateController)CallPrivate(typeof(Bootstrapper), "PrepareUpdater", null, new Settings())).GetCredentials().GetProxyCheck());
+        Assert.False(LauncherConfig.DeleteUpdateFiles);
+        Assert.False(LauncherConfig.UseOAuth);
         Assert.True(LauncherConfig.SelfUpdateEnabled);
         Assert.Equal("http://self.test/", LauncherConfig.SelfUpdateUrl);
         Assert.Equal("http://update.test/", LauncherConfig.UpdateBaseUrl);
@@ -41,7 +41,7 @@ public class BootstrapperTests : TestBase
         // Malformed input ends the parse quietly; what came before it stays set.
         ParseCommandLine("--no-self-update", "--locale=no-such-culture-here", "--oauth");
         Assert.False(LauncherConfig.SelfUpdateEnabled);
-        Assert.False(LauncherConfig.VerifyFiles);
+        Assert.False(LauncherConfig.UseOAuth);
     }
 
     [Fact]

@@ -74,7 +74,7 @@ public class GameTests : TestBase
     [Fact]
     public void StartWithACurrentLanguageAndNoSignInStartsTheGameAtOnce()
     {
-        LauncherConfig.VerifyFiles = false;
+        LauncherConfig.UseOAuth = false;
         string client = NewClient();
         var settings = NewSettings(client, 3);
         settings.GameLanguageCode = 1;

@@ -89,7 +89,7 @@ public class MainWindowTests : TestBase
         Ui.Post(() => form.GetType().GetMethod("ClearCookiesMenuItem_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty }));
 
         Assert.Equal(StringTableResources.ClearBrowsingDataMessage, Ui.AnswerMessageBox());
-        Assert.True(LauncherConfig.DisableTelemetry);
+        Assert.True(LauncherConfig.DeleteBrowserCacheOnExit);
         Ui.Run(() => { form.Dispose(); return 0; });
     }
 

@@ -154,7 +154,7 @@ public class UpdateControllerTests : TestBase
     [Fact]
     public void ApplyUpdatesKeepsPatchFilesWhenAskedAndRepairsAVersionAheadOfTheServer()
     {
-        LauncherConfig.UpdateCheckEnabled = false;
+        LauncherConfig.DeleteUpdateFiles = false;
         var settings = NewSettings(NewClient(), 5);
         var updater = NewUpdater(settings);
         updater.CheckForUpdates();
