@@ -17,10 +17,9 @@ public class AuthenticationDialog : Form
     public ChromiumWebBrowser Browser;
 
     /// <summary>
-    /// Holds the access token from the token exchange, not the authorization code; it is set just
-    /// before DialogResult becomes OK.
+    /// The access token from the token exchange; it is set just before DialogResult becomes OK.
     /// </summary>
-    public string AuthCode;
+    public string AccessToken;
 
     private Panel WebBrowserFrame;
 
@@ -39,7 +38,7 @@ public class AuthenticationDialog : Form
         var authState = Base64UrlEncode(GenerateRandom(32));
         // The challenge is the SHA-256 digest of the ASCII verifier, base64url-encoded, which
         // matches the S256 method sent in the authorize request.
-        var codeChallenge = Base64UrlEncode(PKCS7Encode(Encoding.ASCII.GetBytes(codeVerifier)));
+        var codeChallenge = Base64UrlEncode(Sha256Hash(Encoding.ASCII.GetBytes(codeVerifier)));
 
         var uriAuthorize = GenerateAuthorizeUri(codeChallenge, authState);
 
@@ -47,7 +46,7 @@ public class AuthenticationDialog : Form
         Browser.LifeSpanHandler = new PopupBlockingLifeSpanHandler();
         Browser.LoadError += BrowserOnLoadError;
 
-        Browser.RequestHandler = new NavigationRequestHandler(delegate (IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IRequest request, bool isRedirect, bool isNewUploadStream)
+        Browser.RequestHandler = new NavigationRequestHandler(delegate (IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IRequest request, bool userGesture, bool isRedirect)
         {
             try
             {
@@ -71,7 +70,7 @@ public class AuthenticationDialog : Form
                     Invoke((MethodInvoker)delegate
                     {
                         // Close the form with Ok
-                        this.AuthCode = accessToken;
+                        this.AccessToken = accessToken;
 #pragma warning disable SWC1020 // The control, that initiated the method, is updated on a different thread
                         this.DialogResult = DialogResult.OK;
 #pragma warning restore SWC1020 // The control, that initiated the method, is updated on a different thread
@@ -114,7 +113,7 @@ public class AuthenticationDialog : Form
         return randomNumber;
     }
 
-    private byte[] PKCS7Encode(byte[] input)
+    private byte[] Sha256Hash(byte[] input)
     {
         using (SHA256 hasher = SHA256.Create())
         {
@@ -233,7 +232,7 @@ public class AuthenticationDialog : Form
     private void BrowserOnLoadError(object sender, LoadErrorEventArgs loadErrorEventArgs)
     {
         //Don't display an error for external protocols that we allow user to cancel
-        if ((int)loadErrorEventArgs.ErrorCode == -3)
+        if (loadErrorEventArgs.ErrorCode == CefErrorCode.Aborted)
         {
             return;
         }

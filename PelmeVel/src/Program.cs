@@ -387,7 +387,7 @@ internal static class Bootstrapper
                     if (auth.ShowDialog(mainWindow) != DialogResult.OK) {
                         return;
                     }
-                    gameLauncher.AuthToken = auth.AuthCode;
+                    gameLauncher.AuthToken = auth.AccessToken;
                 }
                 gameLauncher.Launch();
                 // Closing ends the launcher through Closed, unless the updater is busy and Closing

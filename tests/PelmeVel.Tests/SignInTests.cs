@@ -66,7 +66,7 @@ public class SignInTests : TestBase
 
             WaitUntil(() => result.HasValue);
             Assert.Equal(DialogResult.OK, result);
-            Assert.Equal("token-123", dialog.AuthCode);
+            Assert.Equal("token-123", dialog.AccessToken);
         }
     }
 
@@ -84,7 +84,7 @@ public class SignInTests : TestBase
                 Assert.Equal(StringTableResources.InvalidAuthenticationServerResponse, Ui.AnswerMessageBox());
                 WaitUntil(() => result.HasValue);
                 Assert.NotEqual(DialogResult.OK, result);
-                Assert.Null(dialog.AuthCode);
+                Assert.Null(dialog.AccessToken);
             }
         }
 
