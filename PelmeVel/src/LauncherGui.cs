@@ -221,26 +221,26 @@ public class ImageProgressBar : Control
 		Refresh();
 	}
 
-	private Image _notFinishedImage;
+	private Image _backImage;
 	public Image GetBackImage()
 	{
-		return _notFinishedImage;
+		return _backImage;
 	}
 
 	public void SetBackImage(Image value)
 	{
-		_notFinishedImage = value;
+		_backImage = value;
 	}
 
-	private Image _finishedImage;
+	private Image _fillImage;
 	public Image GetFillImage()
 	{
-		return _finishedImage;
+		return _fillImage;
 	}
 
 	public void SetFillImage(Image value)
 	{
-		_finishedImage = value;
+		_fillImage = value;
 	}
 
 	public override string Text
@@ -256,9 +256,9 @@ public class ImageProgressBar : Control
 		}
 	}
 
-	private Color _TextColor;
-	private Color _TextOutlineColor;
-	private Font _fnt;
+	private Color _textColor;
+	private Color _textOutlineColor;
+	private Font _textFont;
 	private Brush _textBrush;
 	private Brush _outlineBrush;
 	// Empty rather than null: Mono's X11 backend reads Text as the caption when it creates the handle.
@@ -266,34 +266,34 @@ public class ImageProgressBar : Control
 
 	public Font GetTextFont()
 	{
-		return _fnt;
+		return _textFont;
 	}
 
 	public void SetTextFont(Font value)
 	{
-		_fnt = value;
+		_textFont = value;
 	}
 
 	public Color GetForeColor()
 	{
-		return _TextColor;
+		return _textColor;
 	}
 
 	public void SetForeColor(Color value)
 	{
-		_TextColor = value;
+		_textColor = value;
 		// A new brush is made on every call.
 		_textBrush = new SolidBrush(value);
 	}
 
-	public Color GetFillColor()
+	public Color GetTextOutlineColor()
 	{
-		return _TextOutlineColor;
+		return _textOutlineColor;
 	}
 
-	public void SetFillColor(Color value)
+	public void SetTextOutlineColor(Color value)
 	{
-		_TextOutlineColor = value;
+		_textOutlineColor = value;
 		_outlineBrush = new SolidBrush(value);
 	}
 
@@ -306,7 +306,7 @@ public class ImageProgressBar : Control
 		SetStyle(ControlStyles.AllPaintingInWmPaint, true);
 		SetStyle(ControlStyles.OptimizedDoubleBuffer, true);
 		SetForeColor(Color.White);
-		SetFillColor(Color.Black);
+		SetTextOutlineColor(Color.Black);
 		SetTextFont(Control.DefaultFont);
 
 		Margin = new Padding(0);
@@ -334,22 +334,22 @@ public class ImageProgressBar : Control
 	{
 		// Both images must be set before the first paint. The scale stretches each image to the
 		// client size.
-		TextureBrush tbrushnotcompleted = new TextureBrush(_notFinishedImage);
-		tbrushnotcompleted.ScaleTransform((float)ClientRectangle.Width / _notFinishedImage.Width, (float)ClientRectangle.Height / _notFinishedImage.Height);
-		args.Graphics.FillRectangle(tbrushnotcompleted, ClientRectangle);
-		tbrushnotcompleted.Dispose();
+		TextureBrush backBrush = new TextureBrush(_backImage);
+		backBrush.ScaleTransform((float)ClientRectangle.Width / _backImage.Width, (float)ClientRectangle.Height / _backImage.Height);
+		args.Graphics.FillRectangle(backBrush, ClientRectangle);
+		backBrush.Dispose();
 
 		Rectangle progressBar = ClientRectangle;
 		// Integer math, multiply first: width 200, value 30, maximum 100 gives 60 px. A maximum of
 		// 0 gives no fill.
 		progressBar.Width = GetMaximum() > 0 ? (progressBar.Width * GetValue() / GetMaximum()) : 0;
 
-		TextureBrush tbrush = new TextureBrush(_finishedImage);
+		TextureBrush fillBrush = new TextureBrush(_fillImage);
 		// Scaled to the whole client area rather than the fill rectangle, so a growing fill
 		// reveals more of the image instead of squeezing it.
-		tbrush.ScaleTransform((float)ClientRectangle.Width / _finishedImage.Width, (float)ClientRectangle.Height / _finishedImage.Height);
-		args.Graphics.FillRectangle(tbrush, progressBar);
-		tbrush.Dispose();
+		fillBrush.ScaleTransform((float)ClientRectangle.Width / _fillImage.Width, (float)ClientRectangle.Height / _fillImage.Height);
+		args.Graphics.FillRectangle(fillBrush, progressBar);
+		fillBrush.Dispose();
 
 		// draw the text centered with offset;
 		if (Text != null)

@@ -137,7 +137,7 @@ partial class MainForm
         this.downloadProgressBar.SetFillImage(Resources.progressbar_download_foreground);
         this.downloadProgressBar.SetForeColor(System.Drawing.Color.FromArgb(64, 64, 64));
         this.downloadProgressBar.SetTextFont(new System.Drawing.Font("Verdana", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0))));
-        this.downloadProgressBar.SetFillColor(System.Drawing.Color.White);
+        this.downloadProgressBar.SetTextOutlineColor(System.Drawing.Color.White);
         this.downloadProgressBar.SetValue(0);
         // 
         // processProgressBar
@@ -150,7 +150,7 @@ partial class MainForm
         this.processProgressBar.SetFillImage(Resources.progressbar_process_foreground);
         this.processProgressBar.SetForeColor(System.Drawing.Color.FromArgb(64, 64, 64));
         this.processProgressBar.SetTextFont(new System.Drawing.Font("Verdana", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0))));
-        this.processProgressBar.SetFillColor(System.Drawing.Color.White);
+        this.processProgressBar.SetTextOutlineColor(System.Drawing.Color.White);
         this.processProgressBar.SetValue(0);
         // 
         // WebBrowserFrame
