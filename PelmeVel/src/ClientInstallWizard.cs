@@ -28,7 +28,7 @@ public class ClientInstallWizard : Form
 	Button ChooseOriginalGameFolderButton;
 	Button Page2CancelButton;
 	Button FinishButton;
-	public TextBox targetFolderTextBox;
+	public TextBox TargetGameFolderTextBox;
 	Label TargetGameFolderLabel;
 	Button ChooseTargetGameFolderButton;
 	Button Page3CancelButton;
@@ -112,7 +112,7 @@ public class ClientInstallWizard : Form
 		WizardPages.SelectedIndex++;
 		bool patchResult = false;
 		string originalFolder = OriginalGameFolderTextBox.Text;
-		string targetFolder = targetFolderTextBox.Text;
+		string targetFolder = TargetGameFolderTextBox.Text;
 		// Patching runs on a pool thread so the form keeps repainting; the folders are read above,
 		// on the UI thread. Progress reaches the bar through Invoke.
 		await Task.Run(() =>
@@ -206,7 +206,7 @@ public class ClientInstallWizard : Form
 			}
 			else
 			{
-				targetFolderTextBox.Text = dirInfo.FullName;
+				TargetGameFolderTextBox.Text = dirInfo.FullName;
 				Page2NextButton.Enabled = true;
 			}
 		}
@@ -260,7 +260,7 @@ public class ClientInstallWizard : Form
 		this.Page2Label2 = new System.Windows.Forms.Label();
 		this.panel3 = new System.Windows.Forms.Panel();
 		this.TargetGameFolderLabel = new System.Windows.Forms.Label();
-		this.targetFolderTextBox = new System.Windows.Forms.TextBox();
+		this.TargetGameFolderTextBox = new System.Windows.Forms.TextBox();
 		this.ChooseTargetGameFolderButton = new System.Windows.Forms.Button();
 		this.Page2BackButton = new System.Windows.Forms.Button();
 		this.Page2NextButton = new System.Windows.Forms.Button();
@@ -436,7 +436,7 @@ public class ClientInstallWizard : Form
 		// 
 		resources.ApplyResources(this.panel3, "panel3");
 		this.panel3.Controls.Add(this.TargetGameFolderLabel);
-		this.panel3.Controls.Add(this.targetFolderTextBox);
+		this.panel3.Controls.Add(this.TargetGameFolderTextBox);
 		this.panel3.Controls.Add(this.ChooseTargetGameFolderButton);
 		this.panel3.Name = "panel3";
 		// 
@@ -445,11 +445,11 @@ public class ClientInstallWizard : Form
 		resources.ApplyResources(this.TargetGameFolderLabel, "TargetGameFolderLabel");
 		this.TargetGameFolderLabel.Name = "TargetGameFolderLabel";
 		// 
-		// targetFolderTextBox
+		// TargetGameFolderTextBox
 		// 
-		resources.ApplyResources(this.targetFolderTextBox, "TargetGameFolderTextBox");
-		this.targetFolderTextBox.Name = "TargetGameFolderTextBox";
-		this.targetFolderTextBox.ReadOnly = true;
+		resources.ApplyResources(this.TargetGameFolderTextBox, "TargetGameFolderTextBox");
+		this.TargetGameFolderTextBox.Name = "TargetGameFolderTextBox";
+		this.TargetGameFolderTextBox.ReadOnly = true;
 		// 
 		// ChooseTargetGameFolderButton
 		// 

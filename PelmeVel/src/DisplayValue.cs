@@ -3,31 +3,31 @@
 /// </summary>
 internal class DisplayValue
 {
-    private readonly string stringString;
     private readonly string value;
+    private readonly string label;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="DisplayValue"/> class.
     /// </summary>
-    /// <param name="valueString">The value string.</param>
     /// <param name="value">The value.</param>
-    public DisplayValue(string valueString, string value = null)
+    /// <param name="label">The label.</param>
+    public DisplayValue(string value, string label = null)
     {
-        this.stringString = valueString;
-        // When no second argument is given, Label falls back to valueString, so both properties
+        this.value = value;
+        // When no second argument is given, Label falls back to value, so both properties
         // return the same text.
-        this.value = value ?? valueString;
+        this.label = label ?? value;
     }
 
     /// <summary>
     /// Gets the value.
     /// </summary>
-    public string Value => this.stringString;
+    public string Value => this.value;
 
     /// <summary>
     /// Gets the label.
     /// </summary>
-    public string Label => this.value;
+    public string Label => this.label;
 
     /// <summary>
     /// Converts this object to a string representation.

@@ -68,7 +68,7 @@ internal class GameLauncher
         }
 
         // Next(n) returns 0 to n-1, so every listed server can be picked.
-        var randomServerIP = this.Servers[new Random().Next(this.Servers.Length)];
+        var randomServer = this.Servers[new Random().Next(this.Servers.Length)];
         var clientFullFilePath = Path.GetFullPath(Path.Combine(this.InstallDirectory, this.ExecutableName));
         if (!File.Exists(clientFullFilePath))
         {
@@ -77,9 +77,9 @@ internal class GameLauncher
 
         // Build arguments
         var clientArguments = this.ArgumentsTemplate;
-        clientArguments = clientArguments.Replace("{ServerIP}", randomServerIP.Host);
+        clientArguments = clientArguments.Replace("{ServerIP}", randomServer.Host);
         // Invariant culture keeps numbers free of culture-specific separators.
-        clientArguments = clientArguments.Replace("{ServerPort}", randomServerIP.Port.ToString(CultureInfo.InvariantCulture));
+        clientArguments = clientArguments.Replace("{ServerPort}", randomServer.Port.ToString(CultureInfo.InvariantCulture));
         clientArguments = clientArguments.Replace("{LangCode}", this.LanguageCode.ToString(CultureInfo.InvariantCulture));
         // A null SkinName or AuthToken makes Replace remove the token, leaving an empty value.
         clientArguments = clientArguments.Replace("{SkinName}", this.SkinName);

@@ -252,11 +252,11 @@ internal partial class OptionsDialog : Form
 	private void ConfirmButton_Click(object sender, EventArgs e)
 	{
 		//grab the current selections from the drop downs. Set the fallback to the already set language.
-		UpdateInfoLanguage langIndex = LanguageComboBox.SelectedItem as UpdateInfoLanguage;
+		UpdateInfoLanguage selectedLanguage = LanguageComboBox.SelectedItem as UpdateInfoLanguage;
 		// With nothing selected, the previously set code is kept.
-		if (langIndex != null)
+		if (selectedLanguage != null)
 		{
-			SetSelectedLanguageCode(langIndex.LangCode);
+			SetSelectedLanguageCode(selectedLanguage.LangCode);
 		}
 
 		DisplayValue comboItemSkin = SkinComboBox.SelectedItem as DisplayValue;

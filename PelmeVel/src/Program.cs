@@ -260,7 +260,7 @@ internal static class Bootstrapper
             setupForm.PatchFiles = CopyRepairFiles;
 
             if (setupForm.ShowDialog() == DialogResult.OK) {
-                settings.ClientDirectory = setupForm.targetFolderTextBox.Text;
+                settings.ClientDirectory = setupForm.TargetGameFolderTextBox.Text;
                 settings.CurrentClientVersion = 0; // Set to zero (which is unknown) because the user is using a fresh install.
                 settings.Apply();
             } else {
@@ -321,16 +321,16 @@ internal static class Bootstrapper
     }
 
     private static GameLauncher PrepareGameLauncher(Settings settings) {
-        var login = new GameLauncher(settings.ClientDirectory, LauncherConfig.GameExecutablePath, LauncherConfig.GameArgumentsTemplate);
-        login.LanguageCode = settings.GameLanguageCode;
-        login.SkinName = settings.GameUISkinName;
-        login.UiZoom = settings.GameUIScaling;
+        var gameLauncher = new GameLauncher(settings.ClientDirectory, LauncherConfig.GameExecutablePath, LauncherConfig.GameArgumentsTemplate);
+        gameLauncher.LanguageCode = settings.GameLanguageCode;
+        gameLauncher.SkinName = settings.GameUISkinName;
+        gameLauncher.UiZoom = settings.GameUIScaling;
 
-        if (login.IsGameRunning()) {
+        if (gameLauncher.IsGameRunning()) {
             throw new Exception(StringTableResources.GameIsAlreadyRunning);
         }
 
-        return login;
+        return gameLauncher;
     }
 
     private static void AttachEvents(MainForm mainWindow, UpdateController updater, GameLauncher gameLauncher, Settings settings) {

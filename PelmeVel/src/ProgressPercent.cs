@@ -10,13 +10,13 @@ internal class ProgressPercent
     /// Initializes a new instance of the <see cref="ProgressPercent"/> class.
     /// </summary>
     /// <param name="value">The value.</param>
-    /// <param name="valueString">The value string.</param>
-    public ProgressPercent(int value, string valueString = null)
+    /// <param name="label">The label.</param>
+    public ProgressPercent(int value, string label = null)
     {
         this.progressValue = value;
         // Without an explicit label the text is the number with a percent sign, e.g. 42 gives
         // "42%".
-        this.progressString = valueString ?? value + "%";
+        this.progressString = label ?? value + "%";
     }
 
     /// <summary>

@@ -240,7 +240,7 @@ internal class UpdateController
             }
 
             int totalItems = downloadManager.QueueSize;
-            long readySize = 0;
+            long readyCount = 0;
             // Only the executor signals this handle, through UpdateError or UpdateCompleted.
             // Finished downloads alone never release the wait.
             AutoResetEvent waitHandle = new AutoResetEvent(false);
@@ -290,7 +290,7 @@ internal class UpdateController
                 // The counter is changed with Interlocked because these events can be raised off
                 // the UI thread. While patch 2 of 3 is applied, the text shows 2 and the bar sits
                 // at 1; after it completes, the bar moves to 2.
-                long readyPos = Interlocked.Increment(ref readySize);
+                long readyPos = Interlocked.Increment(ref readyCount);
                 GetForm().Invoke(new MethodInvoker(delegate
                 {
                     GetForm().processProgressBar.SetText(String.Format(StringTableResources.ApplyingPatch, args.Update.Filename, readyPos, totalItems), (int)readyPos - 1);
@@ -303,7 +303,7 @@ internal class UpdateController
                 // last applied patch.
                 settings.CurrentClientVersion = args.Update.ToVersion;
                 settings.Apply();
-                long readyPos = Interlocked.Read(ref readySize);
+                long readyPos = Interlocked.Read(ref readyCount);
                 GetForm().Invoke(new MethodInvoker(delegate
                 {
                     GetForm().processProgressBar.SetText(String.Format(StringTableResources.WaitingForDownloadWithProgress, readyPos, totalItems), (int) readyPos);
@@ -435,7 +435,7 @@ internal class UpdateController
             }
 
             int fileCount = downloadManager.QueueSize;
-            long readySize = 0;
+            long readyCount = 0;
             // The download manager signals this handle through DownloadCompleted once its queue is
             // done.
             AutoResetEvent waitHandle = new AutoResetEvent(false);
@@ -531,7 +531,7 @@ internal class UpdateController
                     {
                         // This increment runs inside Invoke, so the counter and the bar change
                         // together on the UI thread.
-                        long counter = Interlocked.Increment(ref readySize);
+                        long counter = Interlocked.Increment(ref readyCount);
                         GetForm().processProgressBar.SetText(String.Format(StringTableResources.RepairingFiles, counter, fileCount), (int)counter);
                         TaskbarProgress.SetProgressValue(GetForm().Handle, counter, fileCount);
                     }));

@@ -91,7 +91,7 @@ public class BootstrapperTests : TestBase
         wizard.Invoke(new MethodInvoker(() =>
         {
             Field<TextBox>(wizard, "OriginalGameFolderTextBox").Text = original;
-            wizard.targetFolderTextBox.Text = target;
+            wizard.TargetGameFolderTextBox.Text = target;
             pages.SelectedIndex = 1;
             wizard.GetType().GetMethod("Page2NextButton_Click", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(wizard, new object[] { null, EventArgs.Empty });

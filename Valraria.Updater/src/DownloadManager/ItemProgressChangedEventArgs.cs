@@ -31,7 +31,7 @@ namespace Valraria.Updater.DownloadManager
         #region Constructors
 
         public ItemProgressChangedEventArgs(IDownloadItem item, long bytesReceived, long totalBytesToReceive)
-            : this(item, bytesReceived, totalBytesToReceive, (int)((float)bytesReceived / (float)totalBytesToReceive * 100.0f))
+            : this(item, bytesReceived, totalBytesToReceive, (int)((float)bytesReceived / totalBytesToReceive * 100.0f))
         {
         }
 
