@@ -559,7 +559,7 @@ internal class UpdateController
         }
         catch (Exception exception)
         {
-            throw new UpdateException(String.Format(StringTableResources.CantPerformRepair), exception);
+            throw new UpdateException(StringTableResources.CantPerformRepair, exception);
         }
         finally
         {
